@@ -1,0 +1,4 @@
+internal interface IBoard {
+    void SetText(string str);
+    string GetText();
+}
