@@ -53,7 +53,7 @@ public class MapGenerator : NetworkBehaviour
 
         if (hexDataSplit[0] == "2")
         {
-            hexagon.SetType((Hexagon.HexagonType)Random.Range((int)Hexagon.HexagonType.Empty1, (int)Hexagon.HexagonType.Player1));
+            hexagon.SetType((Hexagon.HexagonType)Random.Range((int)Hexagon.HexagonType.CountryApple, (int)Hexagon.HexagonType.Church + 1));
         }
         
         gameManager.Hexagons.Add(hexagon);

@@ -494,7 +494,7 @@ public class Hexagon : NetworkBehaviour
             DestroyTowerClientRpc(false);
             galtedexGameManager.InsertEvent("ClaimEmpire");
             owner.tag = "Untagged";
-            galtedexGameManager.NextEvent(2, owner, player);
+            galtedexGameManager.NextEvent(2, new object[] { owner, player });
         }
         Towers--;
     }

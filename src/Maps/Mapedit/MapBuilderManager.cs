@@ -71,6 +71,7 @@ public class MapBuilderManager : MonoBehaviour
         GameObject instHex = Instantiate(Resources.Load<GameObject>("Map Builder/Hexagon"), position, Quaternion.identity);
         BuilderHexagon h = instHex.transform.Find("MAIN").GetComponent<BuilderHexagon>();
         h.coordinates = new Vector2(x, y);
+        h.SetNeighbours();
 
         if (values[0] == "2") h.Modify();
 

@@ -23,6 +23,13 @@ public class ObjectSelectorCanvas : NetworkBehaviour
 
     public void StartPlayerSelect(string playerColor)
     {
+        if (!IsServer)
+        {
+            return;
+        }
+
+        GameObject player = GameObject.FindGameObjectWithTag(playerColor + "Player");
+        StartPlayerClientRpc(playerColor, player.GetComponent<NetworkPlayer>().Name, player);
     }
 
     [ClientRpc]

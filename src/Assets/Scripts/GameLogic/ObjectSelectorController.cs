@@ -32,12 +32,14 @@ public class ObjectSelectorController : NetworkBehaviour
         {
             galtedexGameManager = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GaltedexGameManager>();
             startLocation = GameObject.FindGameObjectWithTag("StartLocation").transform;
+            objectSelectorCanvas = GameObject.FindGameObjectWithTag("ObjectSelectorCanvas").GetComponent<ObjectSelectorCanvas>();
         }
     }
     protected void OnEnable()
     {
         if(!IsServer)
             return;
+        objectSelectorCanvas.StartPlayerSelect(tag.Substring(0, tag.Length - 6));
         SetAttackableZones();
     }
     void OnDisable()
@@ -95,7 +97,7 @@ public class ObjectSelectorController : NetworkBehaviour
     private Hexagon[] CastleAttack(){
         List<Hexagon> attackableZones = new List<Hexagon>();
         foreach(Hexagon hex in galtedexGameManager.Hexagons){
-            if(hex.HexType == Hexagon.HexagonType.Base){
+            if(hex.HexType == Hexagon.HexagonType.Default){
                 bool touchingCastle = false;
                 foreach(Hexagon neighbourhex in hex.Neighbours){
                     if(neighbourhex.HexType == Hexagon.HexagonType.Castle){
@@ -255,6 +257,7 @@ public class ObjectSelectorController : NetworkBehaviour
         if(!targetHex.GetComponent<Hexagon>().Attackable)
             return;
         
+        objectSelectorCanvas.EndPlayerSelect();
         GetComponent<NetworkPlayer>().ToggleComponent<ObjectSelectorController>(false,0);
         foreach(Hexagon hex in attackableHexagons){
             hex.GetComponent<Hexagon>().Attackable = false;

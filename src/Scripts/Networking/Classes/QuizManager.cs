@@ -513,6 +513,7 @@ public class QuizManager : NetworkBehaviour
         foreach (NetworkObjectReference targetPlayer in targetPlayers)
         { 
             GameObject player = (GameObject)targetPlayer;
+            player.GetComponent<PlayerCardManager>().OfferSplit(splitTimings);
         }
     }
     
@@ -527,6 +528,7 @@ public class QuizManager : NetworkBehaviour
         if (imgData != "NULL") LoadImageClientRpc(imgData);
 
         GuessTheNumberClientRpc(question, imgData, targetPlayers);
+        Invoke("OfferRuler", 1);
     }
     
     [ClientRpc]
@@ -632,6 +634,7 @@ public class QuizManager : NetworkBehaviour
         foreach (NetworkObjectReference targetPlayer in targetPlayers)
         { 
             GameObject player = (GameObject)targetPlayer;
+            player.GetComponent<PlayerCardManager>().OfferRuler(firstRulerMarking, secondRulerMarking);
         }
     }
     
@@ -645,6 +648,7 @@ public class QuizManager : NetworkBehaviour
         
         (string[] answers, int correctAnswerNum) = ShuffleManyAnswers(questionData[2..]);
         answer = correctAnswerNum;
+        if (questionData[1] != "NULL") LoadImageClientRpc(questionData[1]);
         
         ManyAnswersClientRpc(question, questionData[1], SyvarexTools.StringArrayToCharArray(answers), targetPlayers);
     }
@@ -770,6 +774,7 @@ public class QuizManager : NetworkBehaviour
         
         (string[] answers, int[] correctAnswers) = ShuffleMultiAnswers(questionData[3..], correctAnswerCount);
         this.answers = correctAnswers.ToList();
+        if (questionData[1] != "NULL") LoadImageClientRpc(questionData[1]);
         
         MultiChoiceClientRpc(question, questionData[1], SyvarexTools.StringArrayToCharArray(answers), targetPlayers);
     }
@@ -969,6 +974,7 @@ public class QuizManager : NetworkBehaviour
     private void TrueOrFalse(string question, string imgData, string answer)
     {
         this.answer = int.Parse(answer);
+        if (imgData != "NULL") LoadImageClientRpc(imgData);
         TrueOrFalseClientRpc(question, imgData, targetPlayers);
     }
     

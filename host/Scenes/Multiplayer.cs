@@ -1,0 +1,12 @@
+// Host: the "Multiplayer" scene, built in code.
+using UnityEngine;
+
+namespace Host
+{
+    internal static partial class Scenes
+    {
+        private static void Multiplayer()
+        {
+        }
+    }
+}

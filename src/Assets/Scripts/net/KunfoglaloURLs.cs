@@ -1,0 +1,4 @@
+public static class KunfoglaloURLs
+{
+    public const string calmenoNet = "https://calmeno.net";
+}

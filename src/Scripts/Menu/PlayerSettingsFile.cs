@@ -1,0 +1,4 @@
+public class PlayerSettingsFile
+{
+    public float MusicVolume = 1f;
+}
