@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -37,6 +38,42 @@ namespace UnityEngine
         internal static int frameCount;
         internal static string activeScene = "";
         internal static readonly List<string> guiLabels = new List<string>();
+        private static readonly MainThreadContext mainThread = new MainThreadContext();
+
+        // Continuations and async void exceptions posted from the scripts run on the frame loop, as with Unity's context.
+        private class MainThreadContext : SynchronizationContext
+        {
+            internal readonly List<KeyValuePair<SendOrPostCallback, object>> posted = new List<KeyValuePair<SendOrPostCallback, object>>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                lock (posted)
+                {
+                    posted.Add(new KeyValuePair<SendOrPostCallback, object>(d, state));
+                }
+            }
+
+            internal void RunPosted()
+            {
+                KeyValuePair<SendOrPostCallback, object>[] due;
+                lock (posted)
+                {
+                    due = posted.ToArray();
+                    posted.Clear();
+                }
+                foreach (KeyValuePair<SendOrPostCallback, object> call in due)
+                {
+                    try
+                    {
+                        call.Key(call.Value);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
+                }
+            }
+        }
 
         public static void RegisterScene(string name, Action build)
         {
@@ -67,6 +104,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            SynchronizationContext.SetSynchronizationContext(mainThread);
             foreach (GameObject root in roots.ToArray())
             {
                 DestroyNow(root);
@@ -160,6 +198,10 @@ namespace UnityEngine
                 {
                     continue;
                 }
+                if (FindMethod(entry.owner.GetType(), entry.method) == null)
+                {
+                    Debug.LogError("Trying to Invoke method: " + entry.owner.GetType().Name + "." + entry.method + " couldn't be called.");
+                }
                 Send(entry.owner, entry.method);
             }
             foreach (Coroutine c in coroutines.ToArray())
@@ -170,6 +212,7 @@ namespace UnityEngine
                 }
             }
             coroutines.RemoveAll(c => c.done);
+            mainThread.RunPosted();
             guiLabels.Clear();
             Pass(live, "OnGUI");
             foreach (KeyValuePair<Object, float> pair in destroyQueue.FindAll(p => p.Value <= time + 0.0001f))

@@ -314,8 +314,8 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         internal bool enabledField = true;
-        internal bool enabledState;
-        internal bool started;
+        [NonSerialized] internal bool enabledState;
+        [NonSerialized] internal bool started;
 
         public bool enabled
         {
