@@ -367,7 +367,7 @@ namespace UnityEngine
     {
         public static void Label(string text)
         {
-            Engine.guiLabels.Add(text);
+            Engine.guiLabels.Add(text ?? "");
         }
     }
 
