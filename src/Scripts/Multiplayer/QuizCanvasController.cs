@@ -138,7 +138,7 @@ public class QuizCanvasController : MonoBehaviour
         {
             if (obj.gameObject.activeSelf)
             {
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < 4; i++)
                 {
                     obj.GetChild(i).GetComponent<Button>().interactable = false;
                 }
