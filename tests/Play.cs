@@ -84,6 +84,8 @@ namespace Kunfoglalo.Tests
         public void Dispose()
         {
             Engine.Reset();
+            // Kestrel's shutdown must not wait on the engine's main-thread context, which nothing runs any more.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             server.Stop();
         }
     }

@@ -34,6 +34,10 @@ namespace UnityEngine.Events
         {
             foreach (KeyValuePair<Delegate, bool> listener in listeners.ToArray())
             {
+                if (listener.Key.Target is Object target && target == null)
+                {
+                    continue;
+                }
                 try
                 {
                     listener.Key.DynamicInvoke(args);
