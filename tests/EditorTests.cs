@@ -12,22 +12,16 @@ namespace Kunfoglalo.Tests
     {
         private const string Seed = "1;0;0|1;1;0|1;0;1|1;1;1|2;2;1|1;-1;1|1;0;2|1;1;2|1;2;0|1;0;-1|1;1;-1";
 
-        private void LogIn(params string[] then)
-        {
-            Do("wait 1", "click Canvas/Main/Profile", "type Canvas/Login/Username calmeno", "type Canvas/Login/Password kunfoglalo",
-                "click Canvas/Login/Login", "wait 0.5", "click Canvas/Main/Create");
-            Do(then);
-            Do("wait 1");
-        }
-
         private void OpenAlfold()
         {
-            LogIn("click Canvas/Create/MapBuilder", "wait 0.5", "click Canvas/MapBuilder/Content/MapSave(Clone)/Edit");
+            LogIn();
+            Do("click Canvas/Main/Create", "click Canvas/Create/MapBuilder", "wait 0.5", "click Canvas/MapBuilder/Content/MapSave(Clone)/Edit", "wait 1");
         }
 
         private void OpenPack()
         {
-            LogIn("click Canvas/Create/QuizMaker", "wait 0.5", "click Canvas/QuizMaker/Content/QuestionPack(Clone)/Open");
+            LogIn();
+            Do("click Canvas/Main/Create", "click Canvas/Create/QuizMaker", "wait 0.5", "click Canvas/QuizMaker/Content/QuestionPack(Clone)/Open", "wait 1");
         }
 
         private string SavedMap()

@@ -28,12 +28,19 @@ namespace Kunfoglalo.Tests
             Game.Start();
         }
 
+        // The host's commands, failing on what the host reports (no such object, a button that can't be clicked).
         protected void Do(params string[] commands)
         {
             foreach (string command in commands)
             {
                 Commands.Execute(command);
             }
+            Assert.Equal("", output.ToString());
+        }
+
+        protected void LogIn()
+        {
+            Do("click Canvas/Main/Profile", "type Canvas/Login/Username calmeno", "type Canvas/Login/Password kunfoglalo", "click Canvas/Login/Login", "wait 1");
         }
 
         protected string Screen(string path = "")
