@@ -25,6 +25,7 @@ namespace Kunfoglalo.Tests
             NetworkPlayer green = Bot();
             StartGame(Grid(4, 3, "3,2"));
 
+            // Before any castle every plain hex may be taken (not the magic building at 3,2); red takes 1,1.
             gm.RedPlayerClaimCastle();
             Do("wait 1");
             Assert.Equal("0,0 1,0 2,0 3,0 0,1 1,1 2,1 3,1 0,2 1,2 2,2", Zone());
@@ -33,6 +34,7 @@ namespace Kunfoglalo.Tests
             Assert.Equal(Hexagon.HexagonType.Castle, Hex(1, 1).HexType);
             Assert.Equal(3, red.Score);
 
+            // Then neither the castle nor the hexes touching it.
             gm.GreenPlayerClaimCastle();
             Do("wait 0.1");
             green.GetComponent<ObjectSelectorController>().CancelInvoke();
@@ -50,6 +52,7 @@ namespace Kunfoglalo.Tests
             ObjectSelectorController selector = red.GetComponent<ObjectSelectorController>();
             Castle(red, Hex(1, 1));
             Hex(2, 1).Claim(green.gameObject, false);
+            // The unclaimed neighbours; with a trebuchet every unclaimed hex; with none adjacent every unclaimed hex; none left: battle.
             Assert.Equal("0,0 1,0 0,1 0,2 1,2", Coords(selector.WhitespaceAttack(red)));
 
             Hex(0, 0).Claim(red.gameObject, false);
@@ -84,6 +87,7 @@ namespace Kunfoglalo.Tests
             Castle(green, Hex(3, 0));
             Hex(2, 1).Claim(green.gameObject, false);
             Hex(3, 2).Claim(green.gameObject, false);
+            // Neighbours not red's (the unclaimed too); a trebuchet adds every towerless hex (not green's castle at 3,0).
             Assert.Equal("0,0 1,0 0,1 2,1 0,2 2,2", Select(Mode.AttackHexagon));
 
             Hex(0, 0).Claim(red.gameObject, false);
@@ -91,6 +95,7 @@ namespace Kunfoglalo.Tests
             string withTrebuchet = "1,0 2,0 0,1 2,1 3,1 0,2 2,2 3,2";
             Assert.Equal(withTrebuchet, Select(Mode.AttackHexagon));
 
+            // Shield: red's unshielded hexes; when all are shielded it is an attack.
             Assert.Equal("0,0 1,1 1,2", Select(Mode.Shield));
             Hex(1, 2).Shield = true;
             Assert.Equal("0,0 1,1", Select(Mode.Shield));
@@ -185,6 +190,7 @@ namespace Kunfoglalo.Tests
             HostGame();
             NetworkPlayer green = Bot();
             NetworkPlayer blue = Bot();
+            // The castle round: guess-the-number (1848), closest first, the earlier of equal distances next.
             StartGame(null, true);
             Do("wait 9.6");
             Assert.Equal("Mikor volt a szabadságharc?", Text("QuizCanvas/Simple/Question"));
@@ -198,6 +204,7 @@ namespace Kunfoglalo.Tests
             Assert.Equal(new[] { "RedPlayerAttack", "GreenPlayerAttack", "BluePlayerAttack" }, Get<List<string>>(gm, "attackTurns"));
             Do("wait 5.5");
 
+            // Multi-choice: a point per option chosen when right or left when wrong (red 4, blue 2 earlier, green 2 later).
             quiz.TieBreaker();
             QuietBots(green, blue);
             Assert.Equal("Melyek párosak?", Text("QuizCanvas/Simple/Question"));
@@ -231,11 +238,13 @@ namespace Kunfoglalo.Tests
             gm.AddAttackTurn("RedPlayerAttack");
             gm.Battle();
 
+            // Only the attacker right: the hex is red's.
             Duel(green, Hex(1, 0), 1, 0);
             Assert.False(redCards.IsInvoking("ExcecuteSecondChance"));
             Do("wait 7.5");
             Assert.Equal(red.gameObject, Hex(1, 0).Owner);
 
+            // Both right: a guess-the-number tiebreaker, which red wins.
             Duel(green, Hex(0, 1), 1, 1);
             Do("wait 5.5");
             Assert.True(Shown("QuizCanvas/Simple/GuessTheNumber"));
@@ -243,12 +252,14 @@ namespace Kunfoglalo.Tests
             Do("wait 7.5");
             Assert.Equal(red.gameObject, Hex(0, 1).Owner);
 
+            // The defender right: red is offered its second chance, green's church gives green a card.
             Duel(green, Hex(1, 1), 0, 1);
             Assert.True(redCards.IsInvoking("ExcecuteSecondChance"));
             Assert.Single(Cards(green));
             Do("wait 10.5");
             Assert.Equal(green.gameObject, Hex(1, 1).Owner);
 
+            // Neither: the second chance again, no church card.
             Duel(green, Hex(1, 1), 0, 0);
             Assert.True(redCards.IsInvoking("ExcecuteSecondChance"));
             Assert.Single(Cards(green));
@@ -271,6 +282,7 @@ namespace Kunfoglalo.Tests
             Hex(2, 0).Claim(green.gameObject, false);
             Hex(2, 1).Claim(blue.gameObject, false);
 
+            // A well gives 1 + 2, then 1 + 3 (and the loser gives its 1 + 2 back).
             Hex(1, 1).SetType(Hexagon.HexagonType.Well);
             int redScore = red.Score, greenScore = green.Score;
             Hex(1, 1).Claim(red.gameObject, false);
@@ -279,6 +291,7 @@ namespace Kunfoglalo.Tests
             Assert.Equal(redScore, red.Score);
             Assert.Equal(greenScore + 4, green.Score);
 
+            // Two towers: the queen dies and red is offered its SecondTower; one tower: green's empire becomes red's.
             Hexagon greenCastle = Hex(3, 0);
             greenCastle.Claim(red.gameObject, true);
             Assert.Equal(1, greenCastle.Towers);
@@ -295,6 +308,7 @@ namespace Kunfoglalo.Tests
             Do("wait 3.5");
             Assert.False(Shown("EndgameCanvas"));
 
+            // The last but one castle falls: game over, red first.
             Hex(3, 1).Claim(red.gameObject, true);
             Do("wait 4.5");
             Hex(3, 1).Claim(red.gameObject, true);
@@ -321,6 +335,7 @@ namespace Kunfoglalo.Tests
             ObjectSelectorController selector = red.GetComponent<ObjectSelectorController>();
             Cards(red).AddRange(new[] { "Angel", "Lemur", "QueenResurrection", "Shield" });
 
+            // Selecting, no battle: Angel, Lemur and (at two towers) QueenResurrection are kept; Shield offers red's own hexes.
             gm.RedPlayerClaimWhitespace();
             Do("wait 0.1");
             cards.Angel();
@@ -333,6 +348,7 @@ namespace Kunfoglalo.Tests
             gm.AddAttackTurn("RedPlayerAttack");
             gm.Battle();
             Do("wait 0.1");
+            // Battle, one tower, but not selecting: all kept.
             selector.enabled = false;
             red.Castle.Towers = 1;
             Cards(red).Add("Shield");
@@ -342,6 +358,7 @@ namespace Kunfoglalo.Tests
             cards.Shield();
             Assert.Equal(new[] { "Angel", "Lemur", "QueenResurrection", "Shield" }, Cards(red));
 
+            // Selecting: Angel opens every hex not red's, Lemur is played, the queen comes back.
             selector.enabled = true;
             Assert.Equal("1,0 0,1 1,1", Zone());
             cards.Angel();
@@ -367,6 +384,7 @@ namespace Kunfoglalo.Tests
             gm.AddAttackTurn("RedPlayerAttack");
             gm.Battle();
 
+            // XQ on green (not held: nothing) skips green's next attack only; X skips one player's next whitespace turn.
             Do("click Player(Clone)/CardCanvas/LeftOut/Green");
             Assert.Equal("selects", Turn(green, gm.GreenPlayerAttack));
             Cards(red).Add("XQ");
@@ -380,6 +398,7 @@ namespace Kunfoglalo.Tests
             Assert.True(redTurn + greenTurn == "Cards/X_RedPlayerselects" || redTurn + greenTurn == "selectsCards/X_GreenPlayer", redTurn + greenTurn);
             Assert.Empty(Cards(red));
 
+            // Peace cancels the next duel question only.
             Cards(red).Add("Peace");
             cards.Peace();
             gm.CreateQuestion(green, red);
@@ -391,6 +410,7 @@ namespace Kunfoglalo.Tests
             Answer(green, 0, 0);
             Do("wait 5.5");
 
+            // A second chance offered but not played asks nothing; played, it asks again; so does SecondTower.
             Cards(red).Add("SecondChance");
             cards.OfferSecondChance(green.gameObject);
             Do("wait 7.1");

@@ -35,6 +35,8 @@ public class ObjectSelectorCanvas : NetworkBehaviour
     [ClientRpc]
     private void StartPlayerClientRpc(string color, string name, NetworkObjectReference _player)
     {
+        CancelInvoke("ShrinkIntensity");
+        CancelInvoke("GrowIntensity");
         colorVignette = transform.Find(color + "Vignette").gameObject;
         colorVignette.GetComponent<Volume>().profile.TryGet(out vignette);
         vignette.intensity.value = 0f;
@@ -78,6 +80,7 @@ public class ObjectSelectorCanvas : NetworkBehaviour
     [ClientRpc]
     private void EndPlayerSelectClientRpc()
     {
+        CancelInvoke("GrowIntensity");
         ShrinkIntensity();
     }
 
