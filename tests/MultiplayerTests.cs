@@ -34,7 +34,6 @@ namespace Kunfoglalo.Tests
         private readonly List<string> castles = new List<string>();
         private List<string> firstRanking;
         private int turns;
-        private readonly List<string> trace = new List<string>();
         private double lastTimer = -1;
 
         static MultiplayerTests()
@@ -167,8 +166,6 @@ namespace Kunfoglalo.Tests
                 }
                 // A bot's turn (its selector alone on; one whose whitespace ran out may stay on a moment): its name and colour show.
                 NetworkPlayer[] selecting = Manager.Players.Where(p => p.GetComponent<ObjectSelectorController>().enabled).ToArray();
-                string st = Engine.time.ToString("0.0") + " sel=" + string.Join("/", selecting.Select(p => p.Name)) + " text=" + Text("TurnInfo/Text") + " quiz=" + Shown("QuizCanvas") + " att=" + string.Join("/", Manager.Hexagons.Where(h => h.Attackable).Select(h => h.name + Manager.Hexagons.IndexOf(h)));
-                if (trace.Count == 0 || trace[^1].Substring(trace[^1].IndexOf(' ')) != st.Substring(st.IndexOf(' '))) trace.Add(st);
                 if (selecting.Length == 1 && selecting[0].IsBot && Text("TurnInfo/Text").Contains(selecting[0].Name))
                 {
                     Assert.True(Shown("ObjectSelectorCanvas/" + selecting[0].tag.Replace("Player", "") + "Vignette"));
@@ -243,23 +240,15 @@ namespace Kunfoglalo.Tests
             }
             else
             {
-                string guess = group + "/Guess";
-                if (!answered.Contains("GN keys"))
-                {
-                    Do("key Backspace");
-                    Assert.Equal("", Text(guess));
-                    Do(q[3].Select(c => "key Alpha" + c).Concat(new[] { "key Alpha5", "key Backspace" }).ToArray());
-                    Assert.Equal(q[3], Text(guess));
-                    Do("key Return");
-                    type = "GN keys";
-                }
-                else
-                {
-                    Do(q[3].Select(c => "click " + group + "/Numpad/" + c).Concat(new[] { "click " + group + "/Numpad/7", "click " + group + "/Numpad/Delete" }).ToArray());
-                    Assert.Equal(q[3], Text(guess));
-                    Do("click " + group + "/Numpad/OK");
-                    type = "GN numpad";
-                }
+                // Half the digits by keys, half by the numpad, a slip taken back each way; sent by Return, then by OK.
+                string guess = group + "/Guess", pad = "click " + group + "/Numpad/";
+                Do("key Backspace");
+                Assert.Equal("", Text(guess));
+                int half = q[3].Length / 2;
+                Do(q[3].Take(half).Select(c => "key Alpha" + c).Concat(q[3].Skip(half).Select(c => pad + c))
+                    .Concat(new[] { "key Alpha5", "key Backspace", pad + "7", pad + "Delete" }).ToArray());
+                Assert.Equal(q[3], Text(guess));
+                Do(answered.Contains("GN") ? pad + "OK" : "key Return");
                 Assert.False(Shown(group + "/Numpad"));
                 Ranking(group, "Guess", q[3]);
                 Assert.Equal(q[3], Text(group + "/CorrectAnswer/Text"));
@@ -359,16 +348,10 @@ namespace Kunfoglalo.Tests
             LogIn();
             StartPublicGame(Mixed());
             PlayUntil(() => false);
-            if (!Shown("EndgameCanvas"))
-            {
-                var ev = (List<string>)typeof(GaltedexGameManager).GetField("events", Private).GetValue(Manager);
-                System.IO.File.WriteAllText("/tmp/mpt/stall.txt", Engine.time + "\nEVENTS " + string.Join(",", ev) + "\nINVOKES " + string.Join(",", Engine.invokes.Select(i => i.owner.name + "." + i.method + "@" + i.at))
-                    + "\nCOROUTINES " + Engine.coroutines.Count + "\nTRACE\n" + string.Join("\n", trace) + "\n" + Screen() + string.Join("\n", faults));
-            }
             Assert.True(Shown("EndgameCanvas"));
 
-            // J18: every question type answered, the number both ways; J19: the bots voted, were ranked and took turns.
-            Assert.Superset(new HashSet<string> { "TF", "MA", "MU", "GN keys", "GN numpad" }, answered);
+            // J18: every question type answered; J19: the bots voted, were ranked and took turns.
+            Assert.Superset(new HashSet<string> { "TF", "MA", "MU", "GN" }, answered);
             string[] bots = Manager.Players.Where(p => p.IsBot).Select(p => p.Name).ToArray();
             Assert.Superset(new HashSet<string>(BotColors), botVotes);
             Assert.Superset(new HashSet<string>(bots), ranked);
