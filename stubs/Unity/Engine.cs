@@ -584,7 +584,6 @@ namespace UnityEngine
             if (st is RectTransform srt)
             {
                 ((RectTransform)go.transform).anchoredPosition = srt.anchoredPosition;
-                ((RectTransform)go.transform).sizeDelta = srt.sizeDelta;
             }
             if (parent != null)
             {

@@ -122,11 +122,6 @@ namespace UnityEngine
             get { return activeSelfField && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
         }
 
-        public bool CompareTag(string t)
-        {
-            return tagField == t;
-        }
-
         public void SetActive(bool value)
         {
             if (activeSelfField == value)
@@ -230,11 +225,6 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : null;
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             List<GameObject> found = new List<GameObject>();
@@ -277,11 +267,6 @@ namespace UnityEngine
             return gameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return gameObject.GetComponent(type);
-        }
-
         public T[] GetComponents<T>()
         {
             return gameObject.GetComponents<T>();
@@ -298,16 +283,6 @@ namespace UnityEngine
                 }
             }
             return default(T);
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-        {
-            return gameObject.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public bool CompareTag(string t)
-        {
-            return gameObject.CompareTag(t);
         }
     }
 
@@ -330,8 +305,6 @@ namespace UnityEngine
                 Engine.OnBehaviourEnabledChanged(this);
             }
         }
-
-        public bool isActiveAndEnabled { get { return enabledField && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -491,6 +464,5 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 anchoredPosition;
-        public Vector2 sizeDelta;
     }
 }
