@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using CalmenoServer;
 using Host;
 using TMPro;
 using UnityEngine;
@@ -83,10 +84,17 @@ namespace Kunfoglalo.Tests
         {
             LogIn();
             string key = Key();
+            // A new ./run starts a fresh stand-in server.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            server.Stop();
+            server = StandInServer.Start();
+            Environment.SetEnvironmentVariable("WEB_SERVER_URL", server.Url);
             Game.Start();
             Do("wait 1");
             Assert.Equal("calmeno", Text("Canvas/Header/Username"));
             Assert.Equal(key, Key());
+            Do("click Canvas/Main/Profile", "wait 1");
+            Assert.Equal("3", Text("Canvas/Profile/Level"));
             Assert.Empty(Errors());
         }
 
@@ -322,10 +330,10 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void AutoLoginNeedsTheCurrentKey()
+        public void AutoLoginRefusesAHandEditedKey()
         {
             LogIn();
-            Post("/kunfoglalo/gamedata/loginwithpassword.php", "username", "calmeno", "password", "kunfoglalo");
+            File.WriteAllLines(Application.persistentDataPath + "/lib", new[] { "calmeno", "0123456789abcdef0123456789abcdef" });
             Game.Start();
             Do("wait 1");
             Assert.Equal("Guest", Text("Canvas/Header/Username"));

@@ -14,7 +14,7 @@ namespace Kunfoglalo.Tests
     // a fresh save folder, and the host's commands.
     public abstract class Play : IDisposable
     {
-        protected readonly StandInServer server = StandInServer.Start();
+        protected StandInServer server = StandInServer.Start();
         protected readonly List<string> log = new List<string>();
         protected readonly StringWriter output = new StringWriter();
 

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Text;
 
 namespace CalmenoServer
 {
@@ -14,7 +15,6 @@ namespace CalmenoServer
         private class User
         {
             public string Password;
-            public string Key;
             public int Level;
             public int Xp;
         }
@@ -123,7 +123,13 @@ namespace CalmenoServer
 
         private bool KeyOk(string username, string key)
         {
-            return key != "" && users.TryGetValue(username, out User user) && user.Key == key;
+            return users.TryGetValue(username, out User user) && KeyOf(username, user) == key;
+        }
+
+        // The login key is a hash of the name and password, so a restarted server still accepts the key it gave.
+        private static string KeyOf(string username, User user)
+        {
+            return Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(username + "\n" + user.Password))).Substring(0, 32);
         }
 
         // A map, pack or game name must not break the ; | / separators of the answers.
@@ -148,8 +154,7 @@ namespace CalmenoServer
             {
                 return "ERROR";
             }
-            user.Key = RandomNumberGenerator.GetHexString(32, true);
-            return user.Key;
+            return KeyOf(f["username"], user);
         }
 
         private object LoadProfile(Fields f)
