@@ -168,6 +168,15 @@ namespace Host
                 {
                     sb.AppendLine("[gui] " + label.Trim());
                 }
+                foreach (KeyValuePair<string, float> value in Scenes.menuMixer.values)
+                {
+                    sb.AppendLine("[mixer] " + value.Key + " " + value.Value.ToString("0.00", CultureInfo.InvariantCulture));
+                }
+                if (global::Discord.ActivityManager.last.HasValue)
+                {
+                    global::Discord.Activity activity = global::Discord.ActivityManager.last.Value;
+                    sb.AppendLine("[discord] " + activity.Details + " | " + activity.State + " | " + activity.Assets.LargeImage);
+                }
                 if (FileBrowser.IsOpen)
                 {
                     sb.AppendLine("[file dialog open: pick file | cancel]");

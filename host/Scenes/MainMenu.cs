@@ -10,7 +10,7 @@ namespace Host
     internal static partial class Scenes
     {
         // The project's audio mixer asset (its "Music" group volume is set by the settings).
-        private static readonly AudioMixer menuMixer = new AudioMixer();
+        internal static readonly AudioMixer menuMixer = new AudioMixer();
 
         private static void MainMenu()
         {
