@@ -323,6 +323,31 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
+        public void ClaimEmpireUsesUpAShieldLeavesThatHexToItsOwnerAndQueuesOneNextEvent()
+        {
+            HostGame();
+            NetworkPlayer green = Bot();
+            Bot();
+            StartGame(Grid(4, 2));
+            Castle(red, Hex(0, 0));
+            Castle(green, Hex(3, 0));
+            Hex(3, 0).Towers = 0;
+            Hex(2, 0).Claim(green.gameObject, false);
+            Hex(2, 0).Shield = true;
+            List<string> events = Get<List<string>>(gm, "events");
+            events.Clear();
+            events.AddRange(new[] { "Wait", "Wait" });
+
+            gm.ClaimEmpire(green.gameObject, red.gameObject);
+            Do("wait 3.5");
+            Assert.Equal(red.gameObject, Hex(3, 0).Owner);
+            Assert.Equal(green.gameObject, Hex(2, 0).Owner);
+            Assert.False(Hex(2, 0).Shield);
+            Assert.Single(events);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
         public void SelectionCardsWorkOnlyWhenTheirMomentHasCome()
         {
             HostGame();

@@ -438,7 +438,7 @@ public class Hexagon : NetworkBehaviour
                         h.ToggleCinematic(true);
                         h.PlayAnimationClientRpc("Orszagalma");
                         h.ToggleCinematic(false, 4);
-                        galtedexGameManager.NextEvent(4.5f);
+                        if (nextEvent) galtedexGameManager.NextEvent(4.5f);
                         return;
                     }
                 }
@@ -447,7 +447,7 @@ public class Hexagon : NetworkBehaviour
         if (Shield)
         {
             Shield = false;
-            galtedexGameManager.NextEvent(3);
+            if (nextEvent) galtedexGameManager.NextEvent(3);
             return;
         }
         if(hexType == HexagonType.Well)
