@@ -323,7 +323,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void ClaimEmpireUsesUpAShieldLeavesThatHexToItsOwnerAndQueuesOneNextEvent()
+        public void ClaimEmpireTakesAShieldedHexWithItsShieldAndQueuesOneNextEvent()
         {
             HostGame();
             NetworkPlayer green = Bot();
@@ -341,8 +341,8 @@ namespace Kunfoglalo.Tests
             gm.ClaimEmpire(green.gameObject, red.gameObject);
             Do("wait 3.5");
             Assert.Equal(red.gameObject, Hex(3, 0).Owner);
-            Assert.Equal(green.gameObject, Hex(2, 0).Owner);
-            Assert.False(Hex(2, 0).Shield);
+            Assert.Equal(red.gameObject, Hex(2, 0).Owner);
+            Assert.True(Hex(2, 0).Shield);
             Assert.Single(events);
             Assert.Empty(Errors());
         }

@@ -50,8 +50,6 @@ namespace Kunfoglalo.Tests
         public MultiplayerTests()
         {
             faults.Clear();
-            string seedEnv = Environment.GetEnvironmentVariable("MPSEED");
-            if (seedEnv != null) UnityEngine.Random.InitState(int.Parse(seedEnv));
         }
 
         private GaltedexGameManager Manager

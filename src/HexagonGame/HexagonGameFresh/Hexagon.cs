@@ -427,7 +427,7 @@ public class Hexagon : NetworkBehaviour
     public void Claim(GameObject player, bool nextEvent)
     {
         if (!IsServer) return;
-        if (owner != null)
+        if (owner != null && nextEvent)
         {
             foreach (Hexagon h in owner.GetComponent<NetworkPlayer>().Empire)
             {
@@ -438,16 +438,16 @@ public class Hexagon : NetworkBehaviour
                         h.ToggleCinematic(true);
                         h.PlayAnimationClientRpc("Orszagalma");
                         h.ToggleCinematic(false, 4);
-                        if (nextEvent) galtedexGameManager.NextEvent(4.5f);
+                        galtedexGameManager.NextEvent(4.5f);
                         return;
                     }
                 }
             }
         }
-        if (Shield)
+        if (Shield && nextEvent)
         {
             Shield = false;
-            if (nextEvent) galtedexGameManager.NextEvent(3);
+            galtedexGameManager.NextEvent(3);
             return;
         }
         if(hexType == HexagonType.Well)
