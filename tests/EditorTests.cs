@@ -190,6 +190,16 @@ namespace Kunfoglalo.Tests
             Assert.Empty(Errors());
         }
 
+        [Fact]
+        public void AFieldWhoseQuestionsFailedToLoadShowsNoQuestionWhenAttacked()
+        {
+            Do("wait 1", "click Canvas/Main/Singleplayer", "click Canvas/Singleplayer/History");
+            Environment.SetEnvironmentVariable("WEB_SERVER_URL", "http://127.0.0.1:1");
+            Do("click Canvas/History/Magyarorszag", "wait 0.5", "click Map/Alfold", "wait 0.4");
+            Assert.Equal("", Text("Canvas/Question"));
+            Assert.DoesNotContain(Errors(), e => e.Contains("NullReference"));
+        }
+
         // MapBuilderManager.Save: "state;x;y" of each hex joined by '|', then '&' and "fov;rotation;x;y;z" of the camera.
         // Grey neighbours of loaded hexes get their grid place from SetNeighbours (odd rows are shifted half a hex left).
         [Fact]

@@ -204,7 +204,7 @@ namespace Kunfoglalo.Tests
             Assert.Equal(new[] { "RedPlayerAttack", "GreenPlayerAttack", "BluePlayerAttack" }, Get<List<string>>(gm, "attackTurns"));
             Do("wait 5.5");
 
-            // Multi-choice: a point per option chosen when right or left when wrong (red 4, blue 2 earlier, green 2 later).
+            // Multi-choice: a point per option chosen when right or left when wrong (red 4, blue 2), none when the time runs out (green).
             quiz.TieBreaker();
             QuietBots(green, blue);
             Assert.Equal("Melyek párosak?", Text("QuizCanvas/Simple/Question"));
@@ -212,9 +212,8 @@ namespace Kunfoglalo.Tests
             Assert.Equal(2, right.Length);
             quiz.SubmitAnswersServerRpc(new[] { 0, 1, 2, 3 }, true, blue.gameObject);
             Do("wait 0.1");
-            quiz.SubmitAnswersServerRpc(new int[0], true, green.gameObject);
-            Do("wait 0.1");
             quiz.SubmitAnswersServerRpc(right);
+            Do("wait 20");
             Assert.Equal(new[] { "GreenPlayerClaimCastle", "BluePlayerClaimCastle", "GlobalBasic",
                 "RedPlayerClaimWhitespace", "BluePlayerClaimWhitespace", "GreenPlayerClaimWhitespace", "GlobalBasic" }, Get<List<string>>(gm, "events"));
             Assert.Empty(Errors());
@@ -237,12 +236,29 @@ namespace Kunfoglalo.Tests
             PlayerCardManager redCards = red.GetComponent<PlayerCardManager>();
             gm.AddAttackTurn("RedPlayerAttack");
             gm.Battle();
+            // The battle music stopped stays stopped.
+            AudioSource music = Obj("MusicManager/Music").GetComponent<AudioSource>();
+            Assert.True(music.isPlaying);
+            Get<MusicManager>(gm, "musicManager").StopMusic();
+            Do("wait 0.1");
+            Assert.False(music.isPlaying);
 
             // Only the attacker right: the hex is red's.
             Duel(green, Hex(1, 0), 1, 0);
             Assert.False(redCards.IsInvoking("ExcecuteSecondChance"));
             Do("wait 7.5");
             Assert.Equal(red.gameObject, Hex(1, 0).Owner);
+
+            // Green lets the time run out: its answer after that reveals nothing again.
+            Do("wait 1");
+            Click(Hex(2, 1));
+            Do("wait 3.1");
+            QuietBots(green);
+            quiz.SubmitAnswerServerRpc(1);
+            Do("wait 20");
+            quiz.SubmitAnswerServerRpc(1, true, green.gameObject);
+            Assert.Equal(new[] { "ClaimAttackedHexagon", "SetAttackTurns" }, Get<List<string>>(gm, "events"));
+            Do("wait 7.5");
 
             // Both right: a guess-the-number tiebreaker, which red wins.
             Duel(green, Hex(0, 1), 1, 1);
@@ -263,6 +279,14 @@ namespace Kunfoglalo.Tests
             Duel(green, Hex(1, 1), 0, 0);
             Assert.True(redCards.IsInvoking("ExcecuteSecondChance"));
             Assert.Single(Cards(green));
+
+            // A text question put to both (last answer 1): red's right text wins the duel.
+            Do("wait 10.5");
+            quiz.textanswerQuestions.AddRange(new[] { "Fővárosunk?", "Budapest" });
+            quiz.TextAnswer();
+            Do("type QuizCanvas/Background/TextAnswer Budapest", "click QuizCanvas/Background/SubmitText");
+            Do("wait 20.1");
+            Assert.Equal("ClaimAttackedHexagon", Get<List<string>>(gm, "events")[0]);
             Assert.Empty(Errors());
         }
 

@@ -238,9 +238,11 @@ namespace Kunfoglalo.Tests
             }
             else
             {
-                // Half the digits by keys, half by the numpad, a slip taken back each way; sent by Return, then by OK.
+                // Backspace and Return on an empty guess do nothing. Half the digits by keys, half by the numpad, a slip
+                // taken back each way; sent by Return, then by OK.
                 string guess = group + "/Guess", pad = "click " + group + "/Numpad/";
-                Do("key Backspace");
+                Do("key Backspace", "key Return");
+                Assert.True(Shown(group + "/Numpad"));
                 Assert.Equal("", Text(guess));
                 int half = q[3].Length / 2;
                 Do(q[3].Take(half).Select(c => "key Alpha" + c).Concat(q[3].Skip(half).Select(c => pad + c))

@@ -124,12 +124,14 @@ namespace Host
                 fourAnswers[i] = FourAnswer(i, background.transform, controller);
             }
             Kit.Text("Text", Kit.Ui("Hint", background.transform, null, false).transform);
+            TMP_InputField textGuess = Kit.Input("TextAnswer", background.transform, null, "", false);
+            object[] textAnswer = { textGuess.gameObject, Kit.Button("SubmitText", background.transform, controller.SubmitTextAnswer, "Beküldés", false).gameObject };
             Transform simple = QuestionRoot("Simple", quizCanvas.transform, controller, false);
             Transform visual = QuestionRoot("Visual", quizCanvas.transform, controller, true);
-            Kit.Fill(controller, "quizManager", quizManager, "multichoiceObjects", simple.Find("MultiChoice"));
+            Kit.Fill(controller, "quizManager", quizManager, "multichoiceObjects", simple.Find("MultiChoice"), "textAnswerInputField", textGuess);
             Kit.Fill(quizManager, "animator", quizAnimator, "quizCanvas", quizCanvas, "simpleQuestionRoot", simple, "visualQuestionRoot", visual,
                 "questionImageLoader", quizManagerGo.AddComponent<QuestionImageLoader>(), "fourAnswersObjects", fourAnswers,
-                "questionText", questionText, "timerText", timer, "galtedexGameManager", gameManager, "musicManager", musicManager, "fixTimer", 10.0);
+                "questionText", questionText, "timerText", timer, "galtedexGameManager", gameManager, "musicManager", musicManager, "fixTimer", 10.0, "textAnswerObjects", textAnswer);
 
             GameObject endgame = Kit.Ui("EndgameCanvas", null, null, false);
             Kit.Text("Title", endgame.transform, "Vége a játéknak!");

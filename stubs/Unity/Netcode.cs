@@ -68,6 +68,7 @@ namespace Unity.Netcode
 
     public class NetworkManager : MonoBehaviour
     {
+        public const ulong ServerClientId = 0;
         public static NetworkManager Singleton { get; private set; }
 
         public NetworkConfig NetworkConfig = new NetworkConfig();

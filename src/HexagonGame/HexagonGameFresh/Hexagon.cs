@@ -418,7 +418,7 @@ public class Hexagon : NetworkBehaviour
         float b = c.b;
 
         renderer.material.color = new Color(r + colorDifference[0], g + colorDifference[1], b + colorDifference[2]);
-        if (tick == 0) yield break;
+        if (tick <= 1) yield break;
         tick--;
         yield return new WaitForSeconds(0.1f);
         floatColorCoroutine = StartCoroutine(FloatColor(tick));

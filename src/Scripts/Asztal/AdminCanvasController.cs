@@ -82,7 +82,7 @@ public class AdminCanvasController : NetworkBehaviour
                 {
                     GameObject questionpack = Instantiate(p_questionPack);
                     questionpack.transform.SetParent(questionsContent);
-                    questionpack.GetComponent<RectTransform>().anchoredPosition = new Vector3(0f, questionsContent.GetChild(questionsContent.childCount - 2).GetComponent<RectTransform>().anchoredPosition.y - 70, 0f);
+                    questionpack.GetComponent<RectTransform>().anchoredPosition = new Vector3(0f, questionsContent.childCount > 1 ? questionsContent.GetChild(questionsContent.childCount - 2).GetComponent<RectTransform>().anchoredPosition.y - 70 : 0f, 0f);
 
                     questionpack.transform.Find("Text").GetComponent<TMP_Text>().text = questionid_if.text;
                     questionid_if.text = "";

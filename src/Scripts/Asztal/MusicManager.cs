@@ -71,6 +71,7 @@ public class MusicManager : NetworkBehaviour
     [ClientRpc]
     private void StopMusicClientRpc()
     {
+        paused = true;
         audioSource.Pause();
         questionSource.Stop();
     }

@@ -37,6 +37,10 @@ public class ObjectSelectorCanvas : NetworkBehaviour
     {
         CancelInvoke("ShrinkIntensity");
         CancelInvoke("GrowIntensity");
+        if (colorVignette != null)
+        {
+            colorVignette.SetActive(false);
+        }
         colorVignette = transform.Find(color + "Vignette").gameObject;
         colorVignette.GetComponent<Volume>().profile.TryGet(out vignette);
         vignette.intensity.value = 0f;

@@ -98,7 +98,7 @@ public class Field : MonoBehaviour {
 
     // Következő kérdés
     public string NextQuestion () {
-        return questions[questionIndex++];
+        return questions == null ? "" : questions[questionIndex++];
     }
 
     // Emelkedési animáció folyamata

@@ -23,6 +23,7 @@ public class SearchForQuestionPacks : MonoBehaviour
     {
         lastLetterTime = 0;
         CancelInvoke();
+        StopAllCoroutines();
         Invoke("IncreaseLastLetterTime", .5f);
     }
 

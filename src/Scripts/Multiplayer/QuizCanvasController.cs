@@ -45,7 +45,10 @@ public class QuizCanvasController : MonoBehaviour
 
     public void SubmitAnswer()
     {
-        quizManager.SubmitAnswerServerRpc(int.Parse(guessTheNumberInputField.text));
+        if (int.TryParse(guessTheNumberInputField.text, out int guess))
+        {
+            quizManager.SubmitAnswerServerRpc(guess);
+        }
     }
 
     private void Update()

@@ -167,8 +167,8 @@ public class QuizManager : NetworkBehaviour
             if (!addPlayer) continue;
 
 
-            if (questionType == QuestionType.GuessTheNumber) playerAnswers.Add(new PlayerAnswer(player, -69420, 0));
-            if (questionType == QuestionType.MultiChoice) playerAnswers.Add(new PlayerAnswer(player, new int[0], 0));
+            if (questionType == QuestionType.GuessTheNumber) playerAnswers.Add(new PlayerAnswer(player, -69420, fixTimer));
+            if (questionType == QuestionType.MultiChoice) playerAnswers.Add(new PlayerAnswer(player, (int[])null, fixTimer));
         }
         
 
@@ -181,6 +181,7 @@ public class QuizManager : NetworkBehaviour
         {
             foreach (PlayerAnswer pa in playerAnswers)
             {
+                if (pa.guesses == null) continue;
                 for (int i = 0; i < 4; i++)
                 {
                     if (pa.guesses.Contains(i))
@@ -337,7 +338,7 @@ public class QuizManager : NetworkBehaviour
             if (questionType == QuestionType.ManyAnswers) ManyAnswersAddPlayerToEndscreenClientRpc(pa.guess, playerColor + "Vote");
             if (questionType == QuestionType.TrueOrFalse) TrueOrFalseAddPlayerToEndscreenClientRpc(pa.guess, playerColor + "Vote");
             
-            if (pa.guess == answer) answeredCorrectly.Add(pa.player);
+            if (questionType == QuestionType.TextAnswer ? pa.textGuess == textanswer : pa.guess == answer) answeredCorrectly.Add(pa.player);
         }
 
 
@@ -668,7 +669,7 @@ public class QuizManager : NetworkBehaviour
         }
 
         int correctAnswerNum = 0;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < answers.Length; i++)
         {
             if (answers[i] == correctAnswer)
             {
@@ -794,7 +795,7 @@ public class QuizManager : NetworkBehaviour
 
         System.Collections.Generic.List<int> correctAnswerNumbers = new List<int>();
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < answers.Length; i++)
         {
             if (correctAnswers.Contains(answers[i])) correctAnswerNumbers.Add(i);
         }
@@ -928,6 +929,8 @@ public class QuizManager : NetworkBehaviour
     public void TextAnswer()
     {
         if (!IsServer) return;
+        ValidateTargetPlayers();
+        questionType = QuestionType.TextAnswer;
         
         string[] questionData = CreateQuestion(".textanswer");
         TextAnswerClientRpc(questionData[0], targetPlayers);
@@ -1102,9 +1105,10 @@ public class QuizManager : NetworkBehaviour
         form.AddField("Pool", questionPool);
         form.AddField("Code", galtedexGameManager.gameID);
 
-        UnityWebRequest www;
+        UnityWebRequest www = null;
         do
         {
+            if (www != null) www.Dispose();
             www = UnityWebRequest.Post(KunfoglaloURLs.calmenoNet + "/kunfoglalo/gamedata/pullpool.php", form);
             yield return www.SendWebRequest();
             
@@ -1131,6 +1135,7 @@ public class QuizManager : NetworkBehaviour
                 Debug.Log(www.downloadHandler.text);
                 break;
         }
+        www.Dispose();
     }
     
     
@@ -1351,6 +1356,7 @@ public class QuizManager : NetworkBehaviour
     public void SubmitAnswerServerRpc(int guess, bool isBot = false, NetworkObjectReference bot = default, ServerRpcParams serverRpcParams = default)
     {
         var clientId = serverRpcParams.Receive.SenderClientId;
+        if (isBot && clientId != NetworkManager.ServerClientId) return;
         GameObject player = isBot
             ? (GameObject)bot
             : NetworkManager.Singleton.ConnectedClients[clientId].PlayerObject.gameObject;
@@ -1383,6 +1389,7 @@ public class QuizManager : NetworkBehaviour
     public void SubmitAnswersServerRpc(int[] guesses, bool isBot = false, NetworkObjectReference bot = default, ServerRpcParams serverRpcParams = default)
     {
         var clientId = serverRpcParams.Receive.SenderClientId;
+        if (isBot && clientId != NetworkManager.ServerClientId) return;
         GameObject player = isBot
             ? (GameObject)bot
             : NetworkManager.Singleton.ConnectedClients[clientId].PlayerObject.gameObject;
@@ -1410,6 +1417,7 @@ public class QuizManager : NetworkBehaviour
 
     private void SubmitAnswer<T>(T guess, GameObject player)
     {
+        if (timer <= 0) return;
         foreach (PlayerAnswer pa in playerAnswers)
         {
             if (pa.player == player) return;
