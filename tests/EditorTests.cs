@@ -240,5 +240,19 @@ namespace Kunfoglalo.Tests
             Assert.Equal(expected, SavedPack());
             Assert.Empty(Errors());
         }
+
+        // The user's ';', '|', '%' and "ERROR" come back as typed when the pack is opened again.
+        [Fact]
+        public void QuizMakerLoadsTheUsersTextBackAsTyped()
+        {
+            OpenPack();
+            Do("type QuizMaker/SimpleQuestion/Question Mi a ; és a | jele?", "type QuizMaker/SimpleQuestion/ManyAnswers/4/Answer1/Text 100% ERROR",
+                "key Escape", "click QuizMaker/Menu/Back", "wait 0.5", "click Canvas/Main/Create", "click Canvas/Create/QuizMaker", "wait 0.5",
+                "click Canvas/QuizMaker/Content/QuestionPack(Clone)/Open", "wait 1");
+            Assert.Equal("Mi a ; és a | jele?", Text("QuizMaker/SimpleQuestion/Question"));
+            Assert.Equal("100% ERROR", Text("QuizMaker/SimpleQuestion/ManyAnswers/4/Answer1/Text"));
+            Assert.Equal(20, SavedPack().Length);
+            Assert.Empty(Errors());
+        }
     }
 }

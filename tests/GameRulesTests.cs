@@ -480,6 +480,19 @@ namespace Kunfoglalo.Tests
             Assert.Empty(Errors());
         }
 
+        // The quiz maker saves the ';', '|' and '%' of a question percent-encoded; the game shows them decoded.
+        [Fact]
+        public void BasicQuestionShowsItsPercentEncodedTextDecoded()
+        {
+            HostGame();
+            Bot();
+            StartGame(null);
+            Get<List<string>>(quiz, "basics").Insert(0, "TF;Igaz%3B hamis%7C 100%25?;NULL;1");
+            quiz.Basic();
+            Assert.Equal("Igaz; hamis| 100%?", Text("QuizCanvas/Simple/Question"));
+            Assert.Empty(Errors());
+        }
+
         // A private game hosted from the main menu: the local player has joined as RedPlayer.
         private void HostGame()
         {

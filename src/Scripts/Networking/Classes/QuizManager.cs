@@ -105,7 +105,7 @@ public class QuizManager : NetworkBehaviour
     {
         ValidateTargetPlayers();
         
-        string[] questionData = tiebreakers[0].Split(';');
+        string[] questionData = tiebreakers[0].Split(';').Select(Uri.UnescapeDataString).ToArray();
         tiebreakers.RemoveAt(0);
 
         
@@ -286,7 +286,7 @@ public class QuizManager : NetworkBehaviour
     {
         ValidateTargetPlayers();
 
-        string[] questionData = basics[0].Split(';');
+        string[] questionData = basics[0].Split(';').Select(Uri.UnescapeDataString).ToArray();
         basics.RemoveAt(0);
         
         questionType = questionData[0] switch

@@ -346,21 +346,21 @@ public class QuizMaker : MonoBehaviour
     string SaveManyAnswers()
     {
         bool isImage = imgPath != "NULL";
-        string value = $"MA;{questionInput.text};";
+        string value = $"MA;{Encode(questionInput.text)};";
         value += (isImage ? imgPath : "NULL") + ";";
 
         if (isImage)
         {
             foreach (var item in visualStrAnswers)
             {
-                value += item.text + ";";
+                value += Encode(item.text) + ";";
             }
         }
         else
         {
             foreach (var item in simpleStrAnswers)
             {
-                value += item.text + ";";
+                value += Encode(item.text) + ";";
             }
         }
 
@@ -478,20 +478,20 @@ public class QuizMaker : MonoBehaviour
     string SaveMultiChoice()
     {
         bool isImage = imgPath != "NULL";
-        string value = $"MU;{questionInput.text};{imgPath};{muCorrectAnswers};";
+        string value = $"MU;{Encode(questionInput.text)};{imgPath};{muCorrectAnswers};";
 
         if (isImage)
         {
             foreach (var item in visualStrAnswers)
             {
-                value += item.text + ";";
+                value += Encode(item.text) + ";";
             }
         }
         else
         {
             foreach (var item in simpleStrAnswers)
             {
-                value += item.text + ";";
+                value += Encode(item.text) + ";";
             }
         }
 
@@ -566,7 +566,7 @@ public class QuizMaker : MonoBehaviour
 
     string SaveTrueOrFalse()
     {
-        return $"TF;{questionInput.text};{imgPath};{Convert.ToInt32(isTrueOrFalse)}";
+        return $"TF;{Encode(questionInput.text)};{imgPath};{Convert.ToInt32(isTrueOrFalse)}";
     }
     
     void LoadTrueOrFalse(string[] data)
@@ -649,7 +649,7 @@ public class QuizMaker : MonoBehaviour
 
     string SaveGuessTheNumber()
     {
-        return $"GN;{questionInput.text};{imgPath};{gnAnswer}";
+        return $"GN;{Encode(questionInput.text)};{imgPath};{gnAnswer}";
     }
     
     void LoadGuessTheNumber(string[] data)
@@ -689,7 +689,7 @@ public class QuizMaker : MonoBehaviour
 
     public void LoadQuestionData(string data)
     {
-        if (data.Contains("ERROR")) Debug.LogError("VAN BAJ");
+        if (data == "ERROR") Debug.LogError("VAN BAJ");
         else
         {
             questionData = new List<string>(data.Split('|'));
@@ -750,9 +750,15 @@ public class QuizMaker : MonoBehaviour
         }
     }
 
+    // The records part on ';' and the pack on '|': these (and '%') are percent-encoded in the user's text, and each field is decoded on load.
+    static string Encode(string text)
+    {
+        return text.Replace("%", "%25").Replace(";", "%3B").Replace("|", "%7C");
+    }
+
     void LoadQuestion(int index)
     {
-        var data = questionData[index].Split(';');
+        var data = questionData[index].Split(';').Select(Uri.UnescapeDataString).ToArray();
         
         Debug.Log(data[0]);
         switch (data[0])
