@@ -254,5 +254,22 @@ namespace Kunfoglalo.Tests
             Assert.Equal(20, SavedPack().Length);
             Assert.Empty(Errors());
         }
+
+        // An image whose upload answers after the user moved on goes to the question it was added to.
+        [Fact]
+        public void QuizMakerGivesAnImageUploadedAfterMovingOnToItsQuestion()
+        {
+            OpenPack();
+            string png = Path.Combine(Path.GetTempPath(), "kf-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(png, new Texture2D(2, 2).EncodeToPNG());
+            Do("click QuizMaker/SimpleQuestion/AddImage");
+            SimpleFileBrowser.FileBrowser.Answer(png);
+            Engine.Step();
+            Do("click QuizMaker/Next", "key Escape", "click QuizMaker/Menu/Save", "wait 0.5");
+            File.Delete(png);
+            Assert.Equal(new[] { "MA;Ki volt az első magyar király?;img/1.png;I. István;Szent László;Könyves Kálmán;II. András",
+                "MA;Melyik évben volt a mohácsi csata?;NULL;1526;1241;1456;1686" }, SavedPack().Take(2));
+            Assert.Empty(Errors());
+        }
     }
 }

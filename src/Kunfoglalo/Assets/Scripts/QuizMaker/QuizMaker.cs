@@ -155,6 +155,7 @@ public class QuizMaker : MonoBehaviour
     IEnumerator UploadImageWebRequest()
     {
         byte[] imageBytes = texture.EncodeToPNG();
+        int index = currentIndex;
         
         // Create a form and add the image file
         WWWForm form = new WWWForm();
@@ -175,7 +176,17 @@ public class QuizMaker : MonoBehaviour
         }
         else if (www.downloadHandler.text != "ERROR")
         {
-            imgPath = www.downloadHandler.text;
+            // The image belongs to the question it was added to, which may have been left (and saved) meanwhile.
+            if (index == currentIndex)
+            {
+                imgPath = www.downloadHandler.text;
+            }
+            else
+            {
+                string[] fields = questionData[index].Split(';');
+                fields[2] = www.downloadHandler.text;
+                questionData[index] = string.Join(";", fields);
+            }
             images[www.downloadHandler.text] = imageBytes;
         }
     }
