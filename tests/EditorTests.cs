@@ -271,5 +271,19 @@ namespace Kunfoglalo.Tests
                 "MA;Melyik évben volt a mohácsi csata?;NULL;1526;1241;1456;1686" }, SavedPack().Take(2));
             Assert.Empty(Errors());
         }
+
+        // Back saves first; when that fails the editor stays with the edits.
+        [Fact]
+        public void QuizMakerStaysWithTheEditsWhenSavingOnTheWayBackFails()
+        {
+            OpenPack();
+            Environment.SetEnvironmentVariable("WEB_SERVER_URL", "http://127.0.0.1:9");
+            Do("type QuizMaker/SimpleQuestion/Question Ki?", "key Escape", "click QuizMaker/Menu/Back", "wait 0.5");
+            Assert.Equal("QuizMaker", Engine.activeScene);
+            Environment.SetEnvironmentVariable("WEB_SERVER_URL", server.Url);
+            Do("click QuizMaker/Menu/Back", "wait 0.5");
+            Assert.Equal("Main Menu", Engine.activeScene);
+            Assert.StartsWith("MA;Ki?;", SavedPack()[0]);
+        }
     }
 }

@@ -42,6 +42,7 @@ public class QuizMaker : MonoBehaviour
     List<string> questionData = new List<string>();
     string questionType = "MA";
     bool isPackLoaded;
+    bool isSaved;
     int currentIndex;
 
     void Awake()
@@ -246,7 +247,8 @@ public class QuizMaker : MonoBehaviour
         }
         yield return SaveQuestionDataWebRequest(data);
 
-        SceneManager.LoadScene("Main Menu");
+        // A failed save keeps the editor open with the edits.
+        if (isSaved) SceneManager.LoadScene("Main Menu");
     }
 
     public void InitManyAnswers(int category, string imgPath = "NULL")
@@ -733,6 +735,7 @@ public class QuizMaker : MonoBehaviour
         {
             yield return www.SendWebRequest();
 
+            isSaved = www.result == UnityWebRequest.Result.Success && www.downloadHandler.text != "ERROR";
             if (www.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError(www.error);
