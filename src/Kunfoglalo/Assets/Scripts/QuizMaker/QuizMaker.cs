@@ -148,7 +148,7 @@ public class QuizMaker : MonoBehaviour
             {
                 byte[] data = www.downloadHandler.data;
                 images[url] = data;
-                LoadImage(data);
+                if (imgPath == url) LoadImage(data);
             }
         }
     }
@@ -165,7 +165,7 @@ public class QuizMaker : MonoBehaviour
         form.AddField("username", login.username);
         form.AddField("loginkey", login.loginKey);
 
-        UnityWebRequest www = UnityWebRequest.Post(KunfoglaloURLs.calmenoNet + "/kunfoglalo/gamedata/quizmaker/uploadimage.php", form);
+        using UnityWebRequest www = UnityWebRequest.Post(KunfoglaloURLs.calmenoNet + "/kunfoglalo/gamedata/quizmaker/uploadimage.php", form);
 
         // Wait for the web request to complete
         yield return www.SendWebRequest();
@@ -696,7 +696,8 @@ public class QuizMaker : MonoBehaviour
 
     public void SetGnAnswer()
     {
-        int answer = int.Parse(activeQuestion.transform.Find("GuessTheNumber").Find("Answer").GetComponent<TMP_InputField>().text);
+        // An empty or non-numeric entry keeps (and shows again) the answer before it.
+        int answer = int.TryParse(activeQuestion.transform.Find("GuessTheNumber").Find("Answer").GetComponent<TMP_InputField>().text, out int parsed) ? parsed : gnAnswer;
         SetGnAnswer(answer);
     }
 
