@@ -380,6 +380,24 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
+        public void J17_PointingOffAnAttackableHexLetsItGo()
+        {
+            // From an attackable hex onto one that is not: a click there attacks nothing, and the first rises again.
+            LogIn();
+            StartPublicGame(Mixed());
+            bool done = false;
+            PlayUntil(() => done, () =>
+            {
+                Hexagon from = Manager.Hexagons.First(h => h.Attackable), to = Manager.Hexagons.First(h => !h.Attackable);
+                Do("hover " + HexPath(from), "wait 0.3", "click " + HexPath(to), "hover " + HexPath(from), "wait 0.3");
+                Assert.True(Obj(Me).GetComponent<ObjectSelectorController>().enabled);
+                Assert.Equal(1f, from.transform.position.y, 3);
+                return done = true;
+            });
+            Assert.True(done);
+        }
+
+        [Fact]
         public void J20_FirstCardsCardMenuShieldRulerAndSplit()
         {
             // Split, offered during a four-answer question: playing it leaves two answers, the right one among them.

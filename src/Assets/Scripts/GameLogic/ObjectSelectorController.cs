@@ -213,6 +213,7 @@ public class ObjectSelectorController : NetworkBehaviour
                 if(hit.transform.GetComponent<Hexagon>()!=currentHex){
                     if(currentHex!=null){
                         currentHex.Lower();
+                        currentHex = null;
                     }
                     if(hit.transform.GetComponent<Hexagon>().Attackable){
                         currentHex = hit.transform.GetComponent<Hexagon>();
