@@ -31,6 +31,10 @@ public class PlayerMenu : NetworkBehaviour
     [ClientRpc]
     private void DisconnectClientRpc()
     {
+        if (!IsLocalPlayer)
+        {
+            return;
+        }
         NetworkManager.Singleton.Shutdown();
         Destroy(GameObject.Find("NetworkManager"));
         disconnectButton.onClick.RemoveListener(Disconnect);
