@@ -397,17 +397,33 @@ namespace Kunfoglalo.Tests
             Assert.True(done);
         }
 
-        [Fact]
-        public void J20_FirstCardsCardMenuShieldRulerAndSplit()
+        // A private game's four-answer question put to the user holding these cards, and the Split card offered.
+        private void OfferSplit(params string[] cards)
         {
-            // Split, offered during a four-answer question: playing it leaves two answers, the right one among them.
             LogIn();
             Host(false);
-            Cards.Add("Split");
+            Cards.AddRange(cards);
             QuizManager quiz = Find<QuizManager>("QuizManager");
             quiz.fouranswersQuestions.AddRange(new[] { "Ki alapította Budát?", "IV. Béla", "Attila", "Árpád", "Mátyás" });
             quiz.FourAnswers();
             Assert.True(WaitFor(() => Sprite(Me + "/CardCanvas/BigCard1") == "Cards/Split", 2));
+        }
+
+        [Fact]
+        public void J20_AnIgnoredSplitOfferIsNotPlayedWithTheNextRuler()
+        {
+            OfferSplit("Split", "Ruler");
+            Obj(Me).GetComponent<PlayerCardManager>().OfferRuler(10, 20);
+            Do("click " + Me + "/CardCanvas/BigCard1");
+            Assert.Equal(new[] { "Split" }, Cards);
+            Assert.Equal("10 - 20", Text("QuizCanvas/Background/Hint/Text"));
+        }
+
+        [Fact]
+        public void J20_FirstCardsCardMenuShieldRulerAndSplit()
+        {
+            // Split, offered during a four-answer question: playing it leaves two answers, the right one among them.
+            OfferSplit("Split");
             Do("click " + Me + "/CardCanvas/BigCard1");
             string[] left = Enumerable.Range(0, 4).Select(i => "QuizCanvas/Background/F_Answer" + i).Where(Clickable).ToArray();
             Assert.Equal(2, left.Length);

@@ -496,6 +496,7 @@ using TMPro;
       if(!IsLocalPlayer) return;
 
       transform.Find("CardCanvas").transform.Find("BigCard1").GetComponent<Image>().sprite = Resources.Load<Sprite>("Cards/Split");
+      transform.Find("CardCanvas").transform.Find("BigCard1").GetComponent<Button>().onClick.RemoveAllListeners();
       transform.Find("CardCanvas").transform.Find("BigCard1").GetComponent<Button>().onClick.AddListener(System.Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), this, "Split") as UnityEngine.Events.UnityAction);
       transform.Find("CardCanvas").GetComponent<Animator>().Play("CardPeek_On");
     }
@@ -536,6 +537,7 @@ using TMPro;
       if(!IsLocalPlayer) return;
 
       transform.Find("CardCanvas").transform.Find("BigCard1").GetComponent<Image>().sprite = Resources.Load<Sprite>("Cards/Ruler");
+      transform.Find("CardCanvas").transform.Find("BigCard1").GetComponent<Button>().onClick.RemoveAllListeners();
       transform.Find("CardCanvas").transform.Find("BigCard1").GetComponent<Button>().onClick.AddListener(System.Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), this, "Ruler") as UnityEngine.Events.UnityAction);
       transform.Find("CardCanvas").GetComponent<Animator>().Play("CardPeek_On");
     }
