@@ -116,6 +116,16 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
+        public void J13_TheEditorReadsAndSavesTheCameraAlikeOnADecimalCommaSystem()
+        {
+            CommaDecimals();
+            OpenAlfold();
+            Assert.Equal(7.36f, Obj("Camera").transform.position.y);
+            Do("key Escape", "click Menu/Panel/Save", "wait 0.5");
+            Assert.EndsWith("&70;70;0;7.36;-1.29", SavedMap());
+        }
+
+        [Fact]
         public void J15_EditsEachQuestionTypeAddsAnImageSavesAndGoesBackSaving()
         {
             OpenPack();

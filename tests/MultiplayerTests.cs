@@ -380,6 +380,15 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
+        public void J17_TheMapSeedsCameraReadsAlikeOnADecimalCommaSystem()
+        {
+            CommaDecimals();
+            LogIn();
+            StartPublicGame(Mixed());
+            Assert.Equal(new Vector3(0f, 7.36f, -1.29f), Obj(Me).transform.position);
+        }
+
+        [Fact]
         public void J17_PointingOffAnAttackableHexLetsItGo()
         {
             // From an attackable hex onto one that is not: a click there attacks nothing, and the first rises again.

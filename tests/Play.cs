@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using CalmenoServer;
@@ -17,6 +18,7 @@ namespace Kunfoglalo.Tests
         protected StandInServer server = StandInServer.Start();
         protected readonly List<string> log = new List<string>();
         protected readonly StringWriter output = new StringWriter();
+        private readonly CultureInfo culture = CultureInfo.CurrentCulture;
 
         protected Play()
         {
@@ -88,8 +90,18 @@ namespace Kunfoglalo.Tests
             }
         }
 
+        // A system whose numbers have the decimal comma and the grouping dot (until the test ends).
+        protected static void CommaDecimals()
+        {
+            CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            CultureInfo.CurrentCulture = comma;
+        }
+
         public void Dispose()
         {
+            CultureInfo.CurrentCulture = culture;
             Engine.Reset();
             // Kestrel's shutdown must not wait on the engine's main-thread context, which nothing runs any more.
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using Unity.Netcode;
 using UnityEngine.Networking;
@@ -30,9 +31,9 @@ public class MapGenerator : NetworkBehaviour
         }
 
         string[] camData = seedSplit[1].Split(";");
-        camFov = float.Parse(camData[0]);
-        camRot = float.Parse(camData[1]);
-        startPos = new Vector3(float.Parse(camData[2]), float.Parse(camData[3]), float.Parse(camData[4]));
+        camFov = float.Parse(camData[0], CultureInfo.InvariantCulture);
+        camRot = float.Parse(camData[1], CultureInfo.InvariantCulture);
+        startPos = new Vector3(float.Parse(camData[2], CultureInfo.InvariantCulture), float.Parse(camData[3], CultureInfo.InvariantCulture), float.Parse(camData[4], CultureInfo.InvariantCulture));
     }
 
     private void SpawnHexagon(string hexData)

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -53,9 +54,9 @@ public class MapBuilderManager : MonoBehaviour
 
         string[] cameraData = dividedData[1].Split(";");
 
-        playerCamera.fieldOfView = float.Parse(cameraData[0]);
-        playerCamera.transform.rotation = Quaternion.Euler(float.Parse(cameraData[1]), 0, 0);
-        playerCamera.transform.position = new Vector3(float.Parse(cameraData[2]), float.Parse(cameraData[3]), float.Parse(cameraData[4]));
+        playerCamera.fieldOfView = float.Parse(cameraData[0], CultureInfo.InvariantCulture);
+        playerCamera.transform.rotation = Quaternion.Euler(float.Parse(cameraData[1], CultureInfo.InvariantCulture), 0, 0);
+        playerCamera.transform.position = new Vector3(float.Parse(cameraData[2], CultureInfo.InvariantCulture), float.Parse(cameraData[3], CultureInfo.InvariantCulture), float.Parse(cameraData[4], CultureInfo.InvariantCulture));
     }
 
     private void SpawnHexagon(string hexData)
@@ -92,7 +93,7 @@ public class MapBuilderManager : MonoBehaviour
         float camRotationX = playerCamera.transform.eulerAngles.x;
         Vector3 camPosition = playerCamera.transform.position;
 
-        output += "&" + playerCamera.fieldOfView + ";" + camRotationX + ";" + camPosition.x + ";" + camPosition.y + ";" + camPosition.z;
+        output += string.Format(CultureInfo.InvariantCulture, "&{0};{1};{2};{3};{4}", playerCamera.fieldOfView, camRotationX, camPosition.x, camPosition.y, camPosition.z);
 
         StartCoroutine(SaveWebRequest(output));
     }
