@@ -389,6 +389,17 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
+        public void J17_MoneyShowsInGroupsOfThree()
+        {
+            LogIn();
+            Host(false);
+            Player.Money = 150;
+            Assert.Equal("150", Text(Me + "/CardCanvas/Money"));
+            Player.Money = 1234567;
+            Assert.Equal("1 234 567", Text(Me + "/CardCanvas/Money"));
+        }
+
+        [Fact]
         public void J17_PointingOffAnAttackableHexLetsItGo()
         {
             // From an attackable hex onto one that is not: a click there attacks nothing, and the first rises again.

@@ -279,6 +279,7 @@ namespace Host
                 GameObject canvas = Kit.Ui("CardCanvas", player.transform);
                 Animator animator = canvas.AddComponent<Animator>();
                 Kit.Image("Background", canvas.transform);
+                Kit.Set(player.GetComponent<NetworkPlayer>(), "moneyText", Kit.Text("Money", canvas.transform, "0"));
                 GameObject firstCards = Kit.Ui("FirstCards", canvas.transform);
                 object[] bigCards = new object[3];
                 for (int i = 0; i < 3; i++)
@@ -316,6 +317,7 @@ namespace Host
                 Kit.Add<BotObjectSelectorController>(bot, "timeToAttack", new Vector2(1f, 3f)).enabled = false;
                 GameObject canvas = Kit.Ui("CardCanvas", bot.transform, null, false);
                 Kit.Image("BigCard1", canvas.transform);
+                Kit.Set(bot.GetComponent<NetworkBot>(), "moneyText", Kit.Text("Money", canvas.transform, "0"));
                 Kit.Add<PlayerCardManager>(bot, "cardCanvas", canvas, "animator", canvas.AddComponent<Animator>(), "registeredCards", CardNames);
                 bot.AddComponent<CameraController>();
                 bot.AddComponent<Camera>().enabled = false;

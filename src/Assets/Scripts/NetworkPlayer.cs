@@ -117,10 +117,11 @@ public class NetworkPlayer : NetworkBehaviour
 
         // Separate money numbers by spaces for readability
         string separated_money_value = newValue.ToString();
-        for (int i = separated_money_value.Length - 3; i >= 0; i -= 3)
+        for (int i = separated_money_value.Length - 3; i > 0; i -= 3)
         {
             separated_money_value = separated_money_value.Insert(i, " ");
         }
+        moneyText.text = separated_money_value;
     }
 
     
