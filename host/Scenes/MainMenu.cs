@@ -55,8 +55,7 @@ namespace Host
             GameObject singleplayer = Kit.Ui("Singleplayer", c, null, false);
             GameObject history = Kit.Ui("History", c, null, false);
             Kit.Button("History", singleplayer.transform, () => menu.GoToSubject(history), "Történelem");
-            Button singleplayerBack = Kit.Button("Back", singleplayer.transform, menu.BackToMenu, "Vissza");
-            singleplayerBack.onClick.AddListener(() => singleplayer.SetActive(false));
+            Kit.Button("Back", singleplayer.transform, menu.BackToMenu, "Vissza");
             Kit.Button(SingleplayerMap, history.transform, () => menu.GoToMap(SingleplayerMap), "Magyarország");
             Kit.Button("Back", history.transform, () => menu.BackToSingleplayer(history), "Vissza");
 

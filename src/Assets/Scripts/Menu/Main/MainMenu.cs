@@ -138,6 +138,7 @@ public class MainMenu : MonoBehaviour
         main.SetActive(true);
 
         play.SetActive(false);
+        singleplayer.SetActive(false);
         create.SetActive(false);
 
         login.SetActive(false);
