@@ -122,6 +122,15 @@ namespace UnityEngine.UI
     public class Selectable : MonoBehaviour, EventSystems.IPointerEnterHandler, EventSystems.IPointerExitHandler
     {
         public bool interactable = true;
+
+        // Unity registers the selectable and sets its transition state here; nothing in the stand-in reads either.
+        protected virtual void OnEnable()
+        {
+        }
+
+        protected virtual void OnDisable()
+        {
+        }
     }
 
     public class Button : Selectable

@@ -26,12 +26,14 @@ public class DoButton : Button, IPointerEnterHandler, IPointerExitHandler
 		onClick.AddListener(()=>{ClickColor();});
 	}
 
-	void OnEnable(){ 
+	protected override void OnEnable(){ 
+		base.OnEnable();
 		targetImage.color = defaultImageColor;
 		targetText.color = defaultTextColor;
 	}
 
-	void OnDisable(){ 
+	protected override void OnDisable(){ 
+		base.OnDisable();
 		if(selected){return;}
 		targetImage.color = disabledImageColor;
 		targetText.color = disabledTextColor;
