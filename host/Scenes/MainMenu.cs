@@ -9,8 +9,9 @@ namespace Host
 {
     internal static partial class Scenes
     {
-        // The project's audio mixer asset (its "Music" group volume is set by the settings).
-        internal static readonly AudioMixer menuMixer = new AudioMixer();
+        // The project's audio mixer asset: its "Music" group, whose volume (0 dB at first) is exposed as "Music" for the settings.
+        internal static readonly AudioMixer menuMixer = new AudioMixer { name = "Mixer", values = { { "Music", 0f } } };
+        internal static readonly AudioMixerGroup musicGroup = new AudioMixerGroup { name = "Music", audioMixer = menuMixer };
 
         private static void MainMenu()
         {

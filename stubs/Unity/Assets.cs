@@ -1,5 +1,6 @@
 // Stand-in for Unity's asset and presentation components: Texture2D (decoded/encoded with StbImageSharp and
-// StbImageWriteSharp), Sprite, Material, Renderer, Animator (records the state played), AudioSource/AudioClip, AudioMixer.
+// StbImageWriteSharp), Sprite, Material, Renderer, Animator (records the state played), AudioSource/AudioClip,
+// AudioMixer (its exposed parameters) and AudioMixerGroup.
 using System.Collections.Generic;
 using System.IO;
 using StbImageSharp;
@@ -117,6 +118,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
+        public Audio.AudioMixerGroup outputAudioMixerGroup;
 
         public bool isPlaying { get; private set; }
 
@@ -146,10 +148,15 @@ namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
+        // The asset's exposed parameters and their values: Unity sets and gets only these.
         internal readonly Dictionary<string, float> values = new Dictionary<string, float>();
 
         public bool SetFloat(string name, float value)
         {
+            if (!values.ContainsKey(name))
+            {
+                return false;
+            }
             values[name] = value;
             return true;
         }
@@ -158,5 +165,10 @@ namespace UnityEngine.Audio
         {
             return values.TryGetValue(name, out value);
         }
+    }
+
+    public class AudioMixerGroup : Object
+    {
+        public AudioMixer audioMixer;
     }
 }
