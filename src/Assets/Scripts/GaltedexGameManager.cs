@@ -803,7 +803,7 @@ public class GaltedexGameManager : NetworkBehaviour
         int xp = player.Score * 10;
 
         WWWForm form = new WWWForm();
-        form.AddField("username", player.Name);
+        form.AddField("username", player.CalmenoName);
         form.AddField("xp", xp);
 
         string url = KunfoglaloURLs.calmenoNet + "/kunfoglalo/gamedata/addxp.php";
@@ -812,7 +812,7 @@ public class GaltedexGameManager : NetworkBehaviour
         {
             yield return www.SendWebRequest();
 
-            if (www.downloadHandler.text == "NULL")
+            if (www.result != UnityWebRequest.Result.Success || www.downloadHandler.text == "NULL")
             {
                 yield break;
             }
