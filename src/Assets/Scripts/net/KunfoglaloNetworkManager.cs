@@ -44,6 +44,7 @@ public class KunfoglaloNetworkManager : NetworkManager
             {
                 Debug.LogError(e);
                 SceneManager.LoadScene("Main Menu");
+                return;
             }
         }
 
