@@ -58,6 +58,7 @@ public class CardAnimation : NetworkBehaviour
 	}
 	public void PeekCardOff(){
 		CancelInvoke();
+		RemoveCardActions();
 		animator.Play("PeekCardOff");
 	}
 
@@ -76,6 +77,8 @@ public class CardAnimation : NetworkBehaviour
 		Invoke("OfferCardOff", duration);
 	}
 	public void OfferCardOff(){
+		CancelInvoke("OfferCardOff");
+		RemoveCardActions();
 		animator.SetTrigger("Off");
 		StartCoroutine(ResetOffTrigger());
 	}
