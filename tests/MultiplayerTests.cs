@@ -417,6 +417,28 @@ namespace Kunfoglalo.Tests
             Assert.True(done);
         }
 
+        [Fact]
+        public void J17_ClickingTheCastleAgainOnTheNextTurnAttacksNothing()
+        {
+            LogIn();
+            StartPublicGame(Mixed());
+            Hexagon castle = null;
+            bool again = false;
+            PlayUntil(() => again, () =>
+            {
+                if (castle == null)
+                {
+                    Do("click " + HexPath(castle = Manager.Hexagons.First(h => h.Attackable)));
+                    return true;
+                }
+                // The pointer has stayed on the castle, the user's own hex now: a click on it leaves the turn on.
+                Do("click " + HexPath(castle));
+                Assert.True(Obj(Me).GetComponent<ObjectSelectorController>().enabled);
+                return again = true;
+            });
+            Assert.True(again);
+        }
+
         // A private game's four-answer question put to the user holding these cards, and the Split card offered.
         private void OfferSplit(params string[] cards)
         {

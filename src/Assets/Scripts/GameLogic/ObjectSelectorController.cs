@@ -37,6 +37,7 @@ public class ObjectSelectorController : NetworkBehaviour
     }
     protected void OnEnable()
     {
+        currentHex = null;
         if(!IsServer)
             return;
         objectSelectorCanvas.StartPlayerSelect(tag.Substring(0, tag.Length - 6));
