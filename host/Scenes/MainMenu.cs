@@ -9,9 +9,8 @@ namespace Host
 {
     internal static partial class Scenes
     {
-        // The project's audio mixer asset: its "Music" group, whose volume (0 dB at first) is exposed as "Music" for the settings.
+        // The project's audio mixer asset: its "Music" group's volume (0 dB at first) is exposed as "Music" for the settings.
         internal static readonly AudioMixer menuMixer = new AudioMixer { name = "Mixer", values = { { "Music", 0f } } };
-        internal static readonly AudioMixerGroup musicGroup = new AudioMixerGroup { name = "Music", audioMixer = menuMixer };
 
         private static void MainMenu()
         {

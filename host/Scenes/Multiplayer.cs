@@ -80,9 +80,7 @@ namespace Host
             AudioClip questionClip = new AudioClip { name = "Kerdes" };
             AudioSource questionSource = Kit.Go("QuestionMusic", music.transform).AddComponent<AudioSource>();
             questionSource.clip = questionClip;
-            AudioSource musicSource = Kit.Go("Music", music.transform).AddComponent<AudioSource>();
-            musicSource.outputAudioMixerGroup = questionSource.outputAudioMixerGroup = musicGroup;
-            MusicManager musicManager = Kit.Add<MusicManager>(music, "audioSource", musicSource,
+            MusicManager musicManager = Kit.Add<MusicManager>(music, "audioSource", Kit.Go("Music", music.transform).AddComponent<AudioSource>(),
                 "questionSource", questionSource, "question", questionClip,
                 "csata", new object[] { new AudioClip { name = "Csata1" }, new AudioClip { name = "Csata2" } },
                 "hoditas", new object[] { new AudioClip { name = "Hoditas1" }, new AudioClip { name = "Hoditas2" } });

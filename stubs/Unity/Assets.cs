@@ -1,6 +1,6 @@
 // Stand-in for Unity's asset and presentation components: Texture2D (decoded/encoded with StbImageSharp and
 // StbImageWriteSharp), Sprite, Material, Renderer, Animator (records the state played), AudioSource/AudioClip,
-// AudioMixer (its exposed parameters) and AudioMixerGroup.
+// AudioMixer (its exposed parameters).
 using System.Collections.Generic;
 using System.IO;
 using StbImageSharp;
@@ -118,7 +118,6 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public Audio.AudioMixerGroup outputAudioMixerGroup;
 
         public bool isPlaying { get; private set; }
 
@@ -165,10 +164,5 @@ namespace UnityEngine.Audio
         {
             return values.TryGetValue(name, out value);
         }
-    }
-
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer;
     }
 }
