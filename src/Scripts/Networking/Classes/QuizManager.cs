@@ -151,7 +151,7 @@ public class QuizManager : NetworkBehaviour
         
         foreach (NetworkObjectReference no in targetPlayers)
         {
-            GameObject player = (GameObject)no;
+            GameObject player = no;
             
             
             bool addPlayer = true;
@@ -240,8 +240,8 @@ public class QuizManager : NetworkBehaviour
         }
         else
         {
-            GameObject attacker = (GameObject)targetPlayers[0];
-            GameObject defender = (GameObject)targetPlayers[1];
+            GameObject attacker = targetPlayers[0];
+            GameObject defender = targetPlayers[1];
 
 
             if (sortedPlayerAnswers[0].player == attacker) galtedexGameManager.InsertEvent($"ClaimAttackedHexagon");
@@ -333,10 +333,10 @@ public class QuizManager : NetworkBehaviour
         List<GameObject> answeredCorrectly = new List<GameObject>();
         foreach (PlayerAnswer pa in playerAnswers)
         {
-            string playerColor = $"{pa.player.tag}";
+            string playerTag = pa.player.tag;
             
-            if (questionType == QuestionType.ManyAnswers) ManyAnswersAddPlayerToEndscreenClientRpc(pa.guess, playerColor + "Vote");
-            if (questionType == QuestionType.TrueOrFalse) TrueOrFalseAddPlayerToEndscreenClientRpc(pa.guess, playerColor + "Vote");
+            if (questionType == QuestionType.ManyAnswers) ManyAnswersAddPlayerToEndscreenClientRpc(pa.guess, playerTag + "Vote");
+            if (questionType == QuestionType.TrueOrFalse) TrueOrFalseAddPlayerToEndscreenClientRpc(pa.guess, playerTag + "Vote");
             
             if (questionType == QuestionType.TextAnswer ? pa.textGuess == textanswer : pa.guess == answer) answeredCorrectly.Add(pa.player);
         }
@@ -357,8 +357,8 @@ public class QuizManager : NetworkBehaviour
 
         else
         {
-            GameObject attacker = (GameObject)targetPlayers[0];
-            GameObject defender = (GameObject)targetPlayers[1];
+            GameObject attacker = targetPlayers[0];
+            GameObject defender = targetPlayers[1];
 
             
             if (answeredCorrectly.Contains((GameObject)targetPlayers[0]) && !answeredCorrectly.Contains((GameObject)targetPlayers[1]))
@@ -434,7 +434,7 @@ public class QuizManager : NetworkBehaviour
             questionData[4],
         };
 
-        string mdgválasz = answers[0];
+        string correctAnswer = answers[0];
         
         System.Random r = new System.Random();
         int n = answers.Length;
@@ -448,7 +448,7 @@ public class QuizManager : NetworkBehaviour
 
         for (int i = 0; i < 4; i++)
         {
-            if (answers[i] == mdgválasz)
+            if (answers[i] == correctAnswer)
             {
                 answer = i;
                 break;
@@ -494,9 +494,9 @@ public class QuizManager : NetworkBehaviour
     }
     
     [ClientRpc]
-    private void FourAnsweresAddPlayerToEndscreenClientRpc(int i, string playerColor)
+    private void FourAnsweresAddPlayerToEndscreenClientRpc(int i, string voteName)
     {
-        fourAnswersObjects[i].transform.Find(playerColor).gameObject.SetActive(true);
+        fourAnswersObjects[i].transform.Find(voteName).gameObject.SetActive(true);
     }
     
     
@@ -506,15 +506,15 @@ public class QuizManager : NetworkBehaviour
         int randomAnswer = UnityEngine.Random.Range(0, 4);
         for (; randomAnswer == answer;) randomAnswer = UnityEngine.Random.Range(0, 4);
         
-        int[] splitTimings = randomAnswer > answer 
+        int[] splittedAnswers = randomAnswer > answer 
             ? new[] { answer, randomAnswer } 
             : new[] { randomAnswer, answer };
 
         
         foreach (NetworkObjectReference targetPlayer in targetPlayers)
         { 
-            GameObject player = (GameObject)targetPlayer;
-            player.GetComponent<PlayerCardManager>().OfferSplit(splitTimings);
+            GameObject player = targetPlayer;
+            player.GetComponent<PlayerCardManager>().OfferSplit(splittedAnswers);
         }
     }
     
@@ -634,7 +634,7 @@ public class QuizManager : NetworkBehaviour
         
         foreach (NetworkObjectReference targetPlayer in targetPlayers)
         { 
-            GameObject player = (GameObject)targetPlayer;
+            GameObject player = targetPlayer;
             player.GetComponent<PlayerCardManager>().OfferRuler(firstRulerMarking, secondRulerMarking);
         }
     }
@@ -740,9 +740,9 @@ public class QuizManager : NetworkBehaviour
     }
     
     [ClientRpc]
-    private void ManyAnswersAddPlayerToEndscreenClientRpc(int i, string playerColor)
+    private void ManyAnswersAddPlayerToEndscreenClientRpc(int i, string voteName)
     {
-        questionRoot.Find("ManyAnswers").Find(category.ToString()).GetChild(i).Find(playerColor).gameObject.SetActive(true);
+        questionRoot.Find("ManyAnswers").Find(category.ToString()).GetChild(i).Find(voteName).gameObject.SetActive(true);
     }
     
     [ClientRpc]
@@ -880,9 +880,9 @@ public class QuizManager : NetworkBehaviour
     }
 
     [ClientRpc]
-    private void MultiChoiceAddPlayerToEndscreenClientRpc(int i, string playerColor)
+    private void MultiChoiceAddPlayerToEndscreenClientRpc(int i, string voteName)
     {
-        questionRoot.Find("MultiChoice").Find(category.ToString()).GetChild(i).Find(playerColor).gameObject.SetActive(true);
+        questionRoot.Find("MultiChoice").Find(category.ToString()).GetChild(i).Find(voteName).gameObject.SetActive(true);
     }
 
     [ClientRpc]
@@ -947,7 +947,7 @@ public class QuizManager : NetworkBehaviour
         {
             foreach (NetworkObjectReference targetPlayer in targetPlayers)
             {
-                GameObject player = (GameObject)targetPlayer;
+                GameObject player = targetPlayer;
                 if (player.GetComponent<NetworkObject>().IsLocalPlayer) isPlaying = true;
             }
         }
@@ -1156,7 +1156,6 @@ public class QuizManager : NetworkBehaviour
         {
             case ".guessthenumber":
             answer = int.Parse(guessthenumberQuestions[1]);
-            int.Parse(guessthenumberQuestions[1]);
             questionData = new string[]
             {
                 guessthenumberQuestions[0],
@@ -1181,7 +1180,6 @@ public class QuizManager : NetworkBehaviour
 
             case ".trueorfalse":
             answer = int.Parse(trueorfalseQuestions[1]);
-            int.Parse(trueorfalseQuestions[1]);
             questionData = new string[]
             {
                 trueorfalseQuestions[0],
@@ -1231,7 +1229,7 @@ public class QuizManager : NetworkBehaviour
     {
         foreach (NetworkObjectReference targetPlayer in _targetPlayers)
         {
-            GameObject player = (GameObject)targetPlayer;
+            GameObject player = targetPlayer;
             if (player.GetComponent<NetworkObject>().IsLocalPlayer) return true;
         }
         
@@ -1246,8 +1244,7 @@ public class QuizManager : NetworkBehaviour
             List<NetworkObjectReference> nor = new List<NetworkObjectReference>();
             foreach (NetworkPlayer np in galtedexGameManager.Players)
             {
-                NetworkObjectReference _nor = np.gameObject;
-                nor.Add(_nor);
+                nor.Add(np.gameObject);
             }
 
             targetPlayers = nor.ToArray();
@@ -1451,7 +1448,7 @@ public class QuizManager : NetworkBehaviour
 
         foreach (NetworkObjectReference targetPlayer in targetPlayers)
         {
-            GameObject player = (GameObject)targetPlayer;
+            GameObject player = targetPlayer;
             
         }
         
