@@ -355,7 +355,7 @@ public class GaltedexGameManager : NetworkBehaviour
     [ClientRpc]
     void LemurClientRpc(NetworkObjectReference _player, bool positive)
     {
-        GameObject player = (GameObject)_player;
+        GameObject player = _player;
 
         if (positive)
         {
@@ -817,9 +817,9 @@ public class GaltedexGameManager : NetworkBehaviour
                 yield break;
             }
 
-            string[] jsonValues = www.downloadHandler.text.Split(';');
+            string[] levelAndXP = www.downloadHandler.text.Split(';');
 
-            AddXPClientRpc(player.gameObject, int.Parse(jsonValues[0]), int.Parse(jsonValues[1]), xp);
+            AddXPClientRpc(player.gameObject, int.Parse(levelAndXP[0]), int.Parse(levelAndXP[1]), xp);
         }
     }
 
@@ -851,7 +851,7 @@ public class GaltedexGameManager : NetworkBehaviour
         int currentXP = oldXP;
         int currentLevel = oldLevel;
 
-        float t = 3f / (float)xp;
+        float t = 3f / xp;
 
         while (xp > 0)
         {

@@ -255,7 +255,7 @@ public class ObjectSelectorController : NetworkBehaviour
     [ServerRpc]
     protected void AttackHexagonServerRpc(NetworkObjectReference _targetHex)
     {
-        GameObject targetHex = (_targetHex);
+        GameObject targetHex = _targetHex;
         if(!targetHex.GetComponent<Hexagon>().Attackable)
             return;
         

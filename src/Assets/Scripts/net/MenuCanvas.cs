@@ -72,11 +72,9 @@ public class MenuCanvas : NetworkBehaviour
     #region qs_pack
     public void ToggleQuestionpacksMenu()
     {
-        GameObject qsMenu = questionPacksMenu;
+        questionPacksMenu.SetActive(!questionPacksMenu.activeSelf);
 
-        qsMenu.SetActive(!qsMenu.activeSelf);
-
-        if (qsMenu.activeSelf)
+        if (questionPacksMenu.activeSelf)
         {
             StartCoroutine(DisplayQuestionPacks());
         }
