@@ -13,10 +13,10 @@ public class DeleteMapSavePopUp : PopUp
 
     public void DeleteQuestionPack()
     {
-        StartCoroutine(DeleteQuestionPackWebRequest());
+        StartCoroutine(DeleteMapWebRequest());
     }
 
-    private IEnumerator DeleteQuestionPackWebRequest()
+    private IEnumerator DeleteMapWebRequest()
     {
         WWWForm form = new WWWForm();
         form.AddField("username", login.username);

@@ -24,10 +24,10 @@ public class SearchForQuestionPacks : MonoBehaviour
         lastLetterTime = 0;
         CancelInvoke();
         StopAllCoroutines();
-        Invoke("IncreaseLastLetterTime", .5f);
+        Invoke("StartSearch", .5f);
     }
 
-    void IncreaseLastLetterTime()
+    void StartSearch()
     {
         StartCoroutine(SearchForQuestionPack());
     }

@@ -384,13 +384,13 @@ public class QuizMaker : MonoBehaviour
     {
         this.category = category;
         questionType = "MU";
-        GameObject simpleManyAnswers = simpleQuestion.transform.Find("MultiChoice").gameObject;
-        GameObject visualManyAnswers = visualQuestion.transform.Find("MultiChoice").gameObject;
-        Transform simpleCategory = simpleManyAnswers.transform.Find(category.ToString());
-        Transform visualCategory = visualManyAnswers.transform.Find(category.ToString());
+        GameObject simpleMultiChoice = simpleQuestion.transform.Find("MultiChoice").gameObject;
+        GameObject visualMultiChoice = visualQuestion.transform.Find("MultiChoice").gameObject;
+        Transform simpleCategory = simpleMultiChoice.transform.Find(category.ToString());
+        Transform visualCategory = visualMultiChoice.transform.Find(category.ToString());
         
-        simpleManyAnswers.SetActive(true);
-        visualManyAnswers.SetActive(true);
+        simpleMultiChoice.SetActive(true);
+        visualMultiChoice.SetActive(true);
         simpleCategory.gameObject.SetActive(true);
         visualCategory.gameObject.SetActive(true);
         
@@ -455,13 +455,13 @@ public class QuizMaker : MonoBehaviour
 
     void UnloadMultiChoice()
     {
-        GameObject simpleManyAnswers = simpleQuestion.transform.Find("MultiChoice").gameObject;
-        GameObject visualManyAnswers = visualQuestion.transform.Find("MultiChoice").gameObject;
-        Transform simpleCategory = simpleManyAnswers.transform.Find(category.ToString());
-        Transform visualCategory = visualManyAnswers.transform.Find(category.ToString());
+        GameObject simpleMultiChoice = simpleQuestion.transform.Find("MultiChoice").gameObject;
+        GameObject visualMultiChoice = visualQuestion.transform.Find("MultiChoice").gameObject;
+        Transform simpleCategory = simpleMultiChoice.transform.Find(category.ToString());
+        Transform visualCategory = visualMultiChoice.transform.Find(category.ToString());
 
-        simpleManyAnswers.SetActive(false);
-        visualManyAnswers.gameObject.SetActive(false);
+        simpleMultiChoice.SetActive(false);
+        visualMultiChoice.gameObject.SetActive(false);
         simpleCategory.gameObject.SetActive(false);
         visualCategory.gameObject.SetActive(false);
 
@@ -619,11 +619,11 @@ public class QuizMaker : MonoBehaviour
 
     void UnloadGuessTheNumber()
     {
-        GameObject simpleTrueOrFalse = simpleQuestion.transform.Find("GuessTheNumber").gameObject;
-        GameObject visualTrueOrFalse = visualQuestion.transform.Find("GuessTheNumber").gameObject;
+        GameObject simpleGuessTheNumber = simpleQuestion.transform.Find("GuessTheNumber").gameObject;
+        GameObject visualGuessTheNumber = visualQuestion.transform.Find("GuessTheNumber").gameObject;
         
-        simpleTrueOrFalse.SetActive(false);
-        visualTrueOrFalse.SetActive(false);
+        simpleGuessTheNumber.SetActive(false);
+        visualGuessTheNumber.SetActive(false);
         
         simpleQuestion.SetActive(false);
         visualQuestion.SetActive(false);
@@ -638,11 +638,11 @@ public class QuizMaker : MonoBehaviour
     public void InitGuessTheNumber(string imgPath = "NULL")
     {
         questionType = "GN";
-        GameObject simpleTrueOrFalse = simpleQuestion.transform.Find("GuessTheNumber").gameObject;
-        GameObject visualTrueOrFalse = visualQuestion.transform.Find("GuessTheNumber").gameObject;
+        GameObject simpleGuessTheNumber = simpleQuestion.transform.Find("GuessTheNumber").gameObject;
+        GameObject visualGuessTheNumber = visualQuestion.transform.Find("GuessTheNumber").gameObject;
         
-        simpleTrueOrFalse.SetActive(true);
-        visualTrueOrFalse.SetActive(true);
+        simpleGuessTheNumber.SetActive(true);
+        visualGuessTheNumber.SetActive(true);
 
         if (imgPath != "NULL")
         {
