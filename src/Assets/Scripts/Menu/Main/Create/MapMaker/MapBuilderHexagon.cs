@@ -161,19 +161,19 @@ public class BuilderHexagon : MonoBehaviour
 
         if (coordinates.y % 2 == 0)
         {
-            expands[0].GetComponent<BuilderHexagon>().coordinates = new Vector3(coordinates.x, coordinates.y + 1);
-            expands[1].GetComponent<BuilderHexagon>().coordinates = new Vector3(coordinates.x + 1, coordinates.y + 1);
+            expands[0].GetComponent<BuilderHexagon>().coordinates = new Vector2(coordinates.x, coordinates.y + 1);
+            expands[1].GetComponent<BuilderHexagon>().coordinates = new Vector2(coordinates.x + 1, coordinates.y + 1);
 
-            expands[4].GetComponent<BuilderHexagon>().coordinates = new Vector3(coordinates.x, coordinates.y - 1);
-            expands[5].GetComponent<BuilderHexagon>().coordinates = new Vector3(coordinates.x + 1, coordinates.y - 1);
+            expands[4].GetComponent<BuilderHexagon>().coordinates = new Vector2(coordinates.x, coordinates.y - 1);
+            expands[5].GetComponent<BuilderHexagon>().coordinates = new Vector2(coordinates.x + 1, coordinates.y - 1);
         }
         else
         {
-            expands[0].GetComponent<BuilderHexagon>().coordinates = new Vector3(coordinates.x - 1, coordinates.y + 1);
-            expands[1].GetComponent<BuilderHexagon>().coordinates = new Vector3(coordinates.x, coordinates.y + 1);
+            expands[0].GetComponent<BuilderHexagon>().coordinates = new Vector2(coordinates.x - 1, coordinates.y + 1);
+            expands[1].GetComponent<BuilderHexagon>().coordinates = new Vector2(coordinates.x, coordinates.y + 1);
 
-            expands[4].GetComponent<BuilderHexagon>().coordinates = new Vector3(coordinates.x - 1, coordinates.y - 1);
-            expands[5].GetComponent<BuilderHexagon>().coordinates = new Vector3(coordinates.x, coordinates.y - 1);
+            expands[4].GetComponent<BuilderHexagon>().coordinates = new Vector2(coordinates.x - 1, coordinates.y - 1);
+            expands[5].GetComponent<BuilderHexagon>().coordinates = new Vector2(coordinates.x, coordinates.y - 1);
         }
     }
 }
