@@ -54,7 +54,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J13_EditsAlfoldHexesAndCameraThenSavesAndGoesBack()
+        public void EditsAlfoldHexesAndCameraThenSavesAndGoesBack()
         {
             OpenAlfold();
             Assert.Equal("Map Builder", Engine.activeScene);
@@ -116,7 +116,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J13_TheEditorReadsAndSavesTheCameraAlikeOnADecimalCommaSystem()
+        public void TheEditorReadsAndSavesTheCameraAlikeOnADecimalCommaSystem()
         {
             CommaDecimals();
             OpenAlfold();
@@ -126,7 +126,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J15_EditsEachQuestionTypeAddsAnImageSavesAndGoesBackSaving()
+        public void EditsEachQuestionTypeAddsAnImageSavesAndGoesBackSaving()
         {
             OpenPack();
             Assert.Equal("Ki volt az első magyar király?", Text("QuizMaker/SimpleQuestion/Question"));
@@ -184,7 +184,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J23_ChoosesTheMapSeesFieldsBlinkAndAttacksOneForItsQuestion()
+        public void ChoosesTheMapSeesFieldsBlinkAndAttacksOneForItsQuestion()
         {
             Do("wait 1", "click Canvas/Main/Singleplayer", "click Canvas/Singleplayer/History", "click Canvas/History/Magyarorszag", "wait 0.5");
             Assert.Equal("Magyarorszag", Engine.activeScene);

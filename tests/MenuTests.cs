@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Kunfoglalo.Tests
 {
-    // The main menu's jobs (J1-J12, J14) played through the host's "Main Menu" scene, then the menu's rules.
+    // The main menu's jobs played through the host's "Main Menu" scene, then the menu's rules.
     public class MenuTests : Play
     {
         private string Key()
@@ -54,7 +54,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J1_LoadingScreenOpensTheMainMenu()
+        public void LoadingScreenOpensTheMainMenu()
         {
             Assert.Equal("Main Menu", Engine.activeScene);
             Assert.DoesNotContain(Engine.roots, r => r.name == "LoadingCanvas");
@@ -63,7 +63,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J2_LoginWithNameAndPasswordShowsTheNameAndIsSaved()
+        public void LoginWithNameAndPasswordShowsTheNameAndIsSaved()
         {
             Do("click Canvas/Main/Profile");
             Assert.True(Shown("Canvas/Login"));
@@ -80,7 +80,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J3_TheSavedLoginLogsInAtStart()
+        public void TheSavedLoginLogsInAtStart()
         {
             LogIn();
             string key = Key();
@@ -99,7 +99,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J4_LogoutDeletesTheSavedLoginAndShowsGuest()
+        public void LogoutDeletesTheSavedLoginAndShowsGuest()
         {
             LogIn();
             Do("click Canvas/Main/Profile", "wait 1", "click Canvas/Profile/Logout");
@@ -115,7 +115,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J5_ProfileShowsLevelAndXpFromTheServer()
+        public void ProfileShowsLevelAndXpFromTheServer()
         {
             LogIn();
             Do("click Canvas/Main/Profile", "wait 1");
@@ -129,7 +129,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J6_MenuButtonsSwitchPanelsAndExitEndsTheGame()
+        public void MenuButtonsSwitchPanelsAndExitEndsTheGame()
         {
             Do("click Canvas/Main/Play");
             Assert.True(Shown("Canvas/Play") && !Shown("Canvas/Main"));
@@ -155,7 +155,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J7_MusicVolumeIsClampedAppliedToTheMixerSavedAndLoadedAtStart()
+        public void MusicVolumeIsClampedAppliedToTheMixerSavedAndLoadedAtStart()
         {
             Do("click Options/OptionsButton");
             Assert.True(Shown("Options/OptionsObject"));
@@ -188,7 +188,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J8_BibleVerseShowsTheServersTitleAndBody()
+        public void BibleVerseShowsTheServersTitleAndBody()
         {
             Do("click Canvas/Main/Bible", "wait 1");
             Assert.True(Shown("Canvas/Verse"));
@@ -200,7 +200,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J9_GuideTabsSwitchPagesAndHighlightTheActiveTab()
+        public void GuideTabsSwitchPagesAndHighlightTheActiveTab()
         {
             Do("click Canvas/Main/Guide");
             Assert.True(Shown("Canvas/Guide/CardsPage") && !Shown("Canvas/Guide/MagicBuildingsPage"));
@@ -220,7 +220,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J10_LoggerPanelShowsMessagesFor25SecondsAndMyLogOverlayToggles()
+        public void LoggerPanelShowsMessagesFor25SecondsAndMyLogOverlayToggles()
         {
             Transform logger = Obj("GaltedexLogger").transform;
             Do("key LeftControl LeftShift D");
@@ -253,7 +253,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J11_DiscordShowsTheMenuStatus()
+        public void DiscordShowsTheMenuStatus()
         {
             global::Discord.ActivityManager.last = null;
             Do("wait 0.1");
@@ -263,7 +263,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J12_MyMapsAreListedCreatedAndDeleted()
+        public void MyMapsAreListedCreatedAndDeleted()
         {
             LogIn();
             Do("click Canvas/Main/Create", "click Canvas/Create/MapBuilder", "wait 1");
@@ -290,7 +290,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J14_MyQuestionPacksAreListedCreatedDeletedAndOpened()
+        public void MyQuestionPacksAreListedCreatedDeletedAndOpened()
         {
             LogIn();
             Do("click Canvas/Main/Create", "click Canvas/Create/QuizMaker", "wait 1");

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Kunfoglalo.Tests
 {
-    // The multiplayer jobs (J16-J22) played through the host's "Multiplayer" scene against two bots, and the runtime mends
+    // The multiplayer jobs played through the host's "Multiplayer" scene against two bots, and the parts of the game
     // they rest on (camera, turn banner, Ruler/Split offers, question images).
     public class MultiplayerTests : Play
     {
@@ -285,7 +285,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J16_LobbyHostsJoinsQueuesCopiesTheCodeSetsTheMapAndPicksQuestionPacks()
+        public void LobbyHostsJoinsQueuesCopiesTheCodeSetsTheMapAndPicksQuestionPacks()
         {
             LogIn();
             Host(false);
@@ -343,14 +343,14 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J17_J18_J19_PlayAWholePublicGameAnsweringEveryTypeAgainstBotsToTheRankingAndXp()
+        public void PlayAWholePublicGameAnsweringEveryTypeAgainstBotsToTheRankingAndXp()
         {
             LogIn();
             StartPublicGame(Mixed());
             PlayUntil(() => false);
             Assert.True(Shown("EndgameCanvas"));
 
-            // J18: every question type answered; J19: the bots voted, were ranked and took turns.
+            // Every question type answered; the bots voted, were ranked and took turns.
             Assert.Superset(new HashSet<string> { "TF", "MA", "MU", "GN" }, answered);
             string[] bots = Manager.Players.Where(p => p.IsBot).Select(p => p.Name).ToArray();
             Assert.Superset(new HashSet<string>(BotColors), botVotes);
@@ -380,7 +380,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J17_TheMapSeedsCameraReadsAlikeOnADecimalCommaSystem()
+        public void TheMapSeedsCameraReadsAlikeOnADecimalCommaSystem()
         {
             CommaDecimals();
             LogIn();
@@ -389,7 +389,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J17_MoneyShowsInGroupsOfThree()
+        public void MoneyShowsInGroupsOfThree()
         {
             LogIn();
             Host(false);
@@ -400,7 +400,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J17_PointingOffAnAttackableHexLetsItGo()
+        public void PointingOffAnAttackableHexLetsItGo()
         {
             // From an attackable hex onto one that is not: a click there attacks nothing, and the first rises again.
             LogIn();
@@ -418,7 +418,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J17_ClickingTheCastleAgainOnTheNextTurnAttacksNothing()
+        public void ClickingTheCastleAgainOnTheNextTurnAttacksNothing()
         {
             LogIn();
             StartPublicGame(Mixed());
@@ -452,7 +452,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J20_AnIgnoredSplitOfferIsNotPlayedWithTheNextRuler()
+        public void AnIgnoredSplitOfferIsNotPlayedWithTheNextRuler()
         {
             OfferSplit("Split", "Ruler");
             Obj(Me).GetComponent<PlayerCardManager>().OfferRuler(10, 20);
@@ -462,7 +462,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J20_FirstCardsCardMenuShieldRulerAndSplit()
+        public void FirstCardsCardMenuShieldRulerAndSplit()
         {
             // Split, offered during a four-answer question: playing it leaves two answers, the right one among them.
             OfferSplit("Split");
@@ -527,7 +527,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J21_DisconnectAndAdminEndGoBackToTheMainMenu()
+        public void DisconnectAndAdminEndGoBackToTheMainMenu()
         {
             LogIn();
             Host(false);
@@ -545,7 +545,7 @@ namespace Kunfoglalo.Tests
         }
 
         [Fact]
-        public void J22_AdminAddsAndRemovesQuestionIds()
+        public void AdminAddsAndRemovesQuestionIds()
         {
             LogIn();
             Host(false);

@@ -9,7 +9,7 @@ namespace Kunfoglalo.Tests
     public class SmallPartsTests
     {
         [Fact]
-        public void J24_CertificateCheckRefusesWhatIsNoCertificateAndPackLabelShowsItsId()
+        public void CertificateCheckRefusesWhatIsNoCertificateAndPackLabelShowsItsId()
         {
             Engine.Reset();
             MethodInfo validate = typeof(BypassCertificate).GetMethod("ValidateCertificate", BindingFlags.Instance | BindingFlags.NonPublic);
