@@ -67,7 +67,7 @@ namespace Host
                 for (int i = 0; i < offsets.Length; i++)
                 {
                     GameObject grey = Kit.Solid("Expand" + i, root.transform, null, false).At(offsets[i].x, offsets[i].y, offsets[i].z);
-                    grey.GetComponent<MeshRenderer>().material.color = new Color(0.5f, 0.5f, 0.5f);
+                    grey.GetComponent<MeshRenderer>().material.color = Color.gray;
                     Kit.Add<BuilderHexagon>(grey, "state", BuilderHexagon.State.Grey, "minY", 0f, "maxY", 0.2f);
                     expands[i] = grey;
                 }

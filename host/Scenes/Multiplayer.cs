@@ -157,11 +157,11 @@ namespace Host
         }
 
         // A panel with a Name text and a second text (Score, Guess...), coloured by the scripts.
-        private static GameObject NameAndValue(GameObject panel, string value, string text)
+        private static GameObject NameAndValue(GameObject panel, string valueName, string text)
         {
             panel.AddComponent<Image>();
             Kit.Text("Name", panel.transform);
-            Kit.Text(value, panel.transform, text);
+            Kit.Text(valueName, panel.transform, text);
             return panel;
         }
 

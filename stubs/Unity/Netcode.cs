@@ -77,7 +77,7 @@ namespace Unity.Netcode
         public bool IsClient { get; private set; }
         public bool IsHost { get; private set; }
         public bool IsListening { get; private set; }
-        public ulong LocalClientId { get { return 0; } }
+        public ulong LocalClientId { get { return ServerClientId; } }
         public Dictionary<ulong, NetworkClient> ConnectedClients { get; } = new Dictionary<ulong, NetworkClient>();
 
         private void Awake()
@@ -96,7 +96,7 @@ namespace Unity.Netcode
         public bool StartHost()
         {
             IsServer = IsClient = IsHost = IsListening = true;
-            ConnectedClients[0] = new NetworkClient { ClientId = 0 };
+            ConnectedClients[ServerClientId] = new NetworkClient { ClientId = ServerClientId };
             foreach (NetworkObject sceneObject in SceneObjects())
             {
                 if (!sceneObject.IsSpawned)
@@ -107,7 +107,7 @@ namespace Unity.Netcode
             if (NetworkConfig.PlayerPrefab != null)
             {
                 GameObject player = Instantiate(NetworkConfig.PlayerPrefab);
-                player.GetComponent<NetworkObject>().SpawnAsPlayerObject(0);
+                player.GetComponent<NetworkObject>().SpawnAsPlayerObject(ServerClientId);
             }
             return true;
         }
